@@ -1,0 +1,10 @@
+namespace PriroNex
+{
+    public enum Alignment
+    {
+        Left,
+        Center,
+        Right,
+        Auto
+    }
+}

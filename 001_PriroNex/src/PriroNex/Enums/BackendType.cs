@@ -1,0 +1,9 @@
+namespace PriroNex
+{
+    public enum BackendType
+    {
+        Standard,
+        OpenGL,
+        Vulkan
+    }
+}

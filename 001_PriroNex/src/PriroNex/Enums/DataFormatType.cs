@@ -1,0 +1,11 @@
+namespace PriroNex
+{
+    public enum DataFormatType
+    {
+        None,
+        Time,
+        String,
+        Number,
+        Decimal
+    }
+}

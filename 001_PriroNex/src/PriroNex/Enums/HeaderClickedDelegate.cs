@@ -1,0 +1,4 @@
+namespace PriroNex
+{
+    public delegate SortType HeaderClickedDelegate(Header header, SortType SortType);
+}

@@ -1,0 +1,9 @@
+namespace PriroNex
+{
+    public enum LaneVisible
+    {
+        NoLane,
+        Lane8, 
+        Lane10
+    }
+}

@@ -1,0 +1,16 @@
+using System.Collections.Generic;
+
+namespace PriroNex
+{
+    public enum ListDisplayModeEnum
+    {
+        Stack,
+        FIFOStack,
+        Wrap,
+        FIFOWrap,
+        Page,
+        LeftScrolling,
+        OneByOne,
+        PageAutoSize
+    }
+}

@@ -1,0 +1,12 @@
+using JetBrains.Annotations;
+
+namespace PriroNex
+{
+    public enum ListInsertDirectionType
+    {
+        DirectionTopBottom,
+        DirectionBottomTop,
+        DirectionLeftRight,
+        DirectionRightLeft
+    }
+}

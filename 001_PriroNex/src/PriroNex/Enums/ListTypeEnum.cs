@@ -1,0 +1,14 @@
+namespace PriroNex
+{
+    public enum ListTypeEnum
+    {
+        Ranking,
+        RankingLap,
+        StartList,
+        RankingHeat,
+        RankingLapHeat,
+        StartListHeat,
+        TextFile,
+        Database
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DataAccess
+{
+    public class TableScheme
+    {
+        public string TableName { get; set; }
+        public List<ColumnDefinition> Columns { get; set; }
+    }
+}
