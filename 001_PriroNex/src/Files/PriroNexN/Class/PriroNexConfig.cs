@@ -258,7 +258,7 @@ namespace PriroNex.Class
                 {
                     try
                     {
-                        AddRegistryKey("LastWindowsType", ((int)WindowsType.LiftStopWatch).ToString());
+                        AddRegistryKey("LastWindowsType", ((int)WindowType.AllPlayWindows).ToString());
                         version = "1.2.58.0";
                     }
                     catch { }

@@ -135,11 +135,11 @@ namespace PriroNex
             List<string> list = new List<string>();
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if (App.WindowType == WindowType.Dashboard)
+                if (App.WindowType == WindowType.AllPlayWindows)
                 {
                     foreach (WindowType windowType in (WindowType[])Enum.GetValues(typeof(WindowType)))
                     {
-                        if (windowType != WindowType.Dashboard)
+                        if (windowType != WindowType.AllPlayWindows)
                         {
                             if (windowType == WindowType.PreviewWindow)
                             {
