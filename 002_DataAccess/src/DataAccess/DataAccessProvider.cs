@@ -250,6 +250,7 @@ namespace DataAccess
         public IDataParameter? CreateParameter(string parameterName, DbType dbType, object? value, DatabaseType database)
         {
             IDataParameter? parameter = null;
+            value ??= DBNull.Value;
             switch (database)
             {
                 case DatabaseType.MSSql:
@@ -542,10 +543,10 @@ namespace DataAccess
                 if (columnDef.IsAutoValue == false)
                 {
                     insertBuilder.Append("@" + columnDef.ColumnName);
-                    insertBuilder.Append(i == scheme.Columns.Count ? "" : ",");
+                    insertBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
 
                     queryBuilder.Append(columnDef.ColumnName ?? "");
-                    queryBuilder.Append(i == scheme.Columns.Count ? "" : ",");
+                    queryBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
 
                     parameters.Add(CreateParameter("@" + columnDef.ColumnName, columnDef.DbType, objectType.GetProperty(columnDef.AssociatedPropertyName).GetValue(databaseObject)));
                 }
@@ -582,10 +583,10 @@ namespace DataAccess
                 if (columnDef.IsAutoValue == false)
                 {
                     insertBuilder.Append("@" + columnDef.ColumnName);
-                    insertBuilder.Append(i == scheme.Columns.Count ? "" : ",");
+                    insertBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
 
                     queryBuilder.Append(columnDef.ColumnName ?? "");
-                    queryBuilder.Append(i == scheme.Columns.Count ? "" : ",");
+                    queryBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
 
                     parameters.Add(CreateParameter("@" + columnDef.ColumnName, columnDef.DbType, objectType.GetProperty(columnDef.AssociatedPropertyName).GetValue(databaseObject)));
                 }
@@ -790,12 +791,14 @@ namespace DataAccess
             Type type = typeof(T);
             var results = new List<T>();
 
-            while (reader.Read())
+            using (reader) while (reader.Read())
             {
                 var item = new T();
                 foreach (var column in dbTable.Columns)
                 {
-                    type.GetProperty(column.AssociatedPropertyName).SetValue(item, reader[column.ColumnName]);
+                    var prop = type.GetProperty(column.AssociatedPropertyName); object value = reader[column.ColumnName];
+                    Type propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                    prop.SetValue(item, value == DBNull.Value ? null : propType.IsEnum ? Enum.ToObject(propType, value) : Convert.ChangeType(value, propType));
                 }
 
                 results.Add(item);

@@ -11,5 +11,6 @@ namespace DataAccess
         SQLite = 3,
         Access = 4,
         OleDb = 5,
+        Undefined = Unknown, SqlServer = MSSql, SQLserver = MSSql, OleDB = SQLite, Excel = Access, MSAccess = Access, CSV = OleDb,
     }
 }
