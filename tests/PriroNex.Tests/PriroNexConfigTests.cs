@@ -23,15 +23,16 @@ namespace PriroNex.Tests
         public void MigrationFromSeedReachesLatestVersion()
         {
             Assert.StartsWith(Home, Cfg.DataPath);
-            Assert.Equal("3.5.28.0", Cfg.GetRegistryValue<string>("Version"));
+            Assert.Equal("3.5.28.1", Cfg.GetRegistryValue<string>("Version"));
             Assert.Equal("1", Cfg.GetRegistryValue<string>("PreviewZoom"));
             Assert.Null(Cfg.GetRegistryValue<string>("DeactiveItemBacground", null));
             Assert.Equal("0xFFE4EFF8", Cfg.GetRegistryValue<string>("DeactiveItemBackground"));
             Assert.Equal(TimePrecision.Cents.ToString(), Cfg.GetRegistryValue<string>("TimePrecision"));
             Assert.Equal("0", Cfg.GetRegistryValue<string>("ConnectionType"));
             string saved = File.ReadAllText(Assert.Single(Directory.GetFiles(Cfg.DataPath, "*.config")));
-            Assert.Contains("3.5.28.0", saved);
+            Assert.Contains("3.5.28.1", saved);
             Assert.Contains("BezierEasePoints", saved);
+            Assert.Contains("ServerPort", saved);
         }
 
         [Fact]

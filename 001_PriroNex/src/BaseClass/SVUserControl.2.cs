@@ -1,10 +1,5 @@
 using LottieUWP;
-using PriroNex.AnimationClass;
 using PriroNex.Class;
-using PriroNex.ColorClass;
-using PriroNex.Database;
-using PriroNex.MediaClass;
-using PriroNex.MLEditorClass;
 using Multimedia;
 using Newtonsoft.Json.Linq;
 using SkiaSharp;
@@ -16,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Threading;
-using Transitions;
-using static PriroNex.Database.DBFunctions;
 
 namespace PriroNex.BaseClass
 {
@@ -128,10 +121,15 @@ namespace PriroNex.BaseClass
                 Dispatcher.Invoke(() =>
                 {
                     BorderBrush = null;
-                    if (GetType() == typeof(SVDataControl) || GetType() == typeof(SVDataControlPanel))
+                    if (GetType() == typeof(SVDataControl))
                     {
                         ((SVDataControl)this).RankingControl = true;
                         ((SVDataControl)this).Row = rowRank;
+                    }
+                    else if (GetType() == typeof(SVDataControlPanel))
+                    {
+                        ((SVDataControlPanel)this).RankingControl = true;
+                        ((SVDataControlPanel)this).Row = rowRank;
                     }
                     if (setShow)
                         SetShow(TimeSpan.Zero, time);
@@ -142,10 +140,15 @@ namespace PriroNex.BaseClass
             else
             {
                 BorderBrush = null;
-                if (GetType() == typeof(SVDataControl) || GetType() == typeof(SVDataControlPanel))
+                if (GetType() == typeof(SVDataControl))
                 {
                     ((SVDataControl)this).RankingControl = true;
                     ((SVDataControl)this).Row = rowRank;
+                }
+                else if (GetType() == typeof(SVDataControlPanel))
+                {
+                    ((SVDataControlPanel)this).RankingControl = true;
+                    ((SVDataControlPanel)this).Row = rowRank;
                 }
                 if (setShow)
                     SetShow(TimeSpan.Zero, time);
@@ -464,12 +467,12 @@ namespace PriroNex.BaseClass
                 }
                 else if (this is SVPanel)
                 {
-                    (this as SVPanel).UpdateAllDB();
+                    (this as SVPanel).UpdateAllDB(false);
                     Show(TimeSpan.Zero, GetTime());
                 }
                 else
                 {
-                    UpdateDB();
+                    UpdateDB(false);
                     Show(TimeSpan.Zero, GetTime());
                 }
                 return true;
@@ -479,7 +482,7 @@ namespace PriroNex.BaseClass
                 if (!_isPlayWindow)
                     if (item != null)
                         item.Dispatcher.BeginInvoke(DispatcherPriority.Render,
-                            (Action)(() => Play(playDestroyButton, true)));
+                            (Action)(() => Play(playDestroyButton, true, null)));
                 return true;
             }
             else if (command == CommandIndex.SVUserControl_Deactivate)

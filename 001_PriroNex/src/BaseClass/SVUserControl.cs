@@ -1,7 +1,6 @@
 using LottieUWP;
 using Microsoft.Win32;
 using PriroNex.Class;
-using PriroNex.UserControls;
 using SkiaSharp;
 using System;
 using System.Collections.Generic;

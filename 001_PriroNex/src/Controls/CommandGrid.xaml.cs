@@ -34,9 +34,9 @@ namespace PriroNex.Controls
                 shortCut.Items.Add(new Item(SVCommandButton.GetSpeech(index, true), index));
             }
             shortCut.Items.Add(new Item("Blue", MacroEnum.Blue));
+            shortCut.Items.Add(new Item("Green", MacroEnum.Green));
             shortCut.Items.Add(new Item("Gray", MacroEnum.Gray));
             shortCut.Items.Add(new Item("Gold", MacroEnum.Gold));
-            shortCut.Items.Add(new Item("Green", MacroEnum.Green));
             shortCut.Items.Add(new Item("Orange", MacroEnum.Orange));
             shortCut.Items.Add(new Item("Red", MacroEnum.Red));
             shortCut.Items.Add(new Item("White", MacroEnum.White));
@@ -127,7 +127,7 @@ namespace PriroNex.Controls
             }
 
             GetRows();
-            Close();
+            DialogResult = true;
         }
 
         private void buttonCancel_Click(object sender, RoutedEventArgs e)

@@ -108,7 +108,7 @@ namespace PriroNex.Controls {
                 try {
                     System.Data.IDbCommand dbcommand = null;
                     System.Data.IDataReader datareader = null;
-                    if (App.DatabaseView.ExecuteReader(SQLText, out dbcommand, out datareader)) {
+                    if (App.DatabaseView.ExecuteReader(SQLText, ref dbcommand, ref datareader)) {
                         if (datareader != null) {
                             dt.Dispose();
                             dt = null;

@@ -259,7 +259,7 @@ namespace PriroNex
 
                 mBytesReceived = new byte[iRx];
 
-                char[] charbuff = new char[iRx + 1];
+                char[] charbuff = new char[encoding.GetCharCount(theSockId.dataBuffer, 0, iRx)];
                 Array.Copy(theSockId.dataBuffer, mBytesReceived, iRx);
                 encoding.GetChars(theSockId.dataBuffer, 0, iRx, charbuff, 0);
                 mTextReceived = new string(charbuff);
@@ -342,7 +342,7 @@ namespace PriroNex
                 }
                 foreach (string str in list)
                 {
-                    if (data.StartsWith(((char)(int)0x14).ToString()) && str.Length == 31)
+                    if (data.StartsWith(((char)(int)0x14).ToString(), StringComparison.Ordinal) && str.Length == 31)
                     {
                         dataElab.ElabDataReiPro(str);
                     }
@@ -376,9 +376,9 @@ namespace PriroNex
                                 {
                                     if (list.Count > 0)
                                     {
-                                        if (list[0].Length > 0)
+                                        if (str.Length > 0)
                                         {
-                                            OnMessage(list[0].Substring(1) + Environment.NewLine);
+                                            OnMessage(str.Substring(1) + Environment.NewLine);
                                         }
                                     }
                                 }

@@ -584,7 +584,7 @@ namespace PriroNex
 
                 foreach(var selmessage in messages)
                 {
-                    if (data.StartsWith("\u0014") && selmessage.Length == 31)
+                    if (data.StartsWith("\u0014", StringComparison.Ordinal) && selmessage.Length == 31)
                     {
                         dataElab.ElabDataReiPro(selmessage);
                         continue;
@@ -609,9 +609,9 @@ namespace PriroNex
                                 continue;
                             }
 
-                            if (destUtente.Length > 0 && destUtente[0] >= 32 && messages.Count > 0 && messages[0].Length > 0)
+                            if (destUtente.Length > 0 && destUtente[0] >= 32 && messages.Count > 0 && selmessage.Length > 0)
                             {
-                                OnMessage(messages[0].Substring(1) + Environment.NewLine);
+                                OnMessage(selmessage.Substring(1) + Environment.NewLine);
                                 continue;
                             }
                         }

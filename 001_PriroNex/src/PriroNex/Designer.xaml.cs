@@ -26,7 +26,7 @@ namespace PriroNex.Controls
 		#region Lottie
 		private void SetFileItem(PropertyItemFile fileItem, bool canRefreshProperties)
 		{
-			var property = _previewWindow.SelectedElement.GetProperty();
+			var property = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
 			var type = property.GetType();
 			SVProperty svProperty = property as SVProperty;
 
@@ -53,14 +53,14 @@ namespace PriroNex.Controls
 				PropertyItemString propertyItemString = sender as PropertyItemString;
 				if (_previewWindow.SelectedElement == null) return;
 				SetStringItem(propertyItemString, true);
-				App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+				App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
 				this.Dispatcher.BeginInvoke(new EventRaiser(this.OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
 			}));
 		}
 
 		private void SetStringItem(PropertyItemString stringItem, bool canRefreshProperties)
 		{
-			var property = _previewWindow.SelectedElement.GetProperty();
+			var property = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
 			var type = property.GetType();
 
 			SVProperty svProperty = property as SVProperty;
@@ -333,14 +333,14 @@ namespace PriroNex.Controls
 				PropertyItemDirectory propertyItemDirectory = sender as PropertyItemDirectory;
 				if (_previewWindow.SelectedElement == null) return;
 				SetDirItem(propertyItemDirectory, true);
-				App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+				App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
 				this.Dispatcher.BeginInvoke(new EventRaiser(this.OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
 			}));
 		}
 
 		private void SetDirItem(PropertyItemDirectory dirItem, bool canRefreshProperties)
 		{
-			var property = _previewWindow.SelectedElement.GetProperty();
+			var property = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
 			var type = property.GetType();
 			SVProperty svProperty = property as SVProperty;
 
@@ -427,14 +427,14 @@ namespace PriroNex.Controls
 				PropertyItemMemo propertyMemoItem = sender as PropertyItemMemo;
 				if (_previewWindow.SelectedElement == null) return;
 				SetMemoItem(propertyMemoItem, true);
-				App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+				App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
 				this.Dispatcher.BeginInvoke(new EventRaiser(this.OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
 			}));
 		}
 
 		private void SetMemoItem(PropertyItemMemo memoItem, bool canRefreshProperties)
 		{
-			var property = _previewWindow.SelectedElement.GetProperty();
+			var property = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
 			var type = property.GetType();
 			if (type == typeof(SVDBImageProperty))
 			{

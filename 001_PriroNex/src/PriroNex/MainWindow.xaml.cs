@@ -1,21 +1,38 @@
 using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Windows;
+using System.Windows.Input;
+using System.Windows.Interop;
 using MultiLang;
+using PriroNex.Class;
 
 namespace PriroNex
 {
     /// <summary>
-    /// The operator's window: the licence gate, and behind it the work pages.
+    /// The operator's window: the licence gate, and behind it the work pages, which it joins to each other.
     /// </summary>
     public partial class MainWindow : Window
     {
+        private const int WM_COPYDATA = 0x004A;
+
         public MainWindow()
         {
             InitializeComponent();
+            Title += App.PriroNexInstance;
+            configuration.NewPlayWindow += Configuration_NewPlayWindow;
+            configuration.ChangePlayWindow += Configuration_NewPlayWindow;
+            configuration.NewPreviewWindow += Configuration_NewPreviewWindow;
+            commandButton.OnCommand += CommandButton_OnCommand;
+            controls.CopyControl += (sender, e) => designer.Copy();
+            controls.PasteControl += (sender, e) => designer.Paste();
+            controls.DeleteControl += (sender, e) => designer.Remove();
+            controls.HideAllControls += (sender, e) => controls.HideAll();
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            HwndSource.FromHwnd(new WindowInteropHelper(this).Handle).AddHook(WndProc);
             bool correct = false;
             try
             {
@@ -37,16 +54,109 @@ namespace PriroNex
         private void CheckPassword_TimeoutUSBKey(object sender, EventArgs e)
         {
             // raised off the UI thread: the next failed check closes the program
-            Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this, ml.ml_string(166, "USB key not found"))));
+            Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(this, ml.ml_string(750, "USB key not found"))));
         }
 
         /// <summary>
-        /// Only the licence gate calls this: it hides the gate and shows the work pages.
+        /// Only the licence gate calls this: it leaves the demo mode and shows the work pages.
         /// </summary>
         private void OpenPages()
         {
+            configuration.DemoMode = false;
+            designer.DemoMode = false;
             checkPassword.Visibility = Visibility.Collapsed;
             pages.Visibility = Visibility.Visible;
+            if (App.IsForCreateTemplate)
+                configuration.Start();
+        }
+
+        // raised on the new window's own thread
+        private void Configuration_NewPlayWindow(object sender, EventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                PlayWindow playWindow = sender as PlayWindow;
+                controls.PlayWindow = playWindow;
+                designer.PlayWindow = playWindow;
+                controls.CreateTreeViewRoot();
+            }));
+        }
+
+        private void Configuration_NewPreviewWindow(object sender, EventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() =>
+            {
+                PreviewWindow previewWindow = sender as PreviewWindow;
+                controls.PreviewWindow = previewWindow;
+                commandButton.PreviewWindow = previewWindow;
+                designer.PreviewWindow = previewWindow;
+                controls.CreateTreeViewRoot();
+                if (previewWindow != null && App.TemplateFile != null)
+                {
+                    string file = App.TemplateFile;
+                    App.TemplateFile = null;
+                    previewWindow.Dispatcher.BeginInvoke(new Action(() => previewWindow.Load(file)));
+                }
+            }));
+        }
+
+        private void CommandButton_OnCommand(string controlName, CommandIndex command, WindowType windowType, string value)
+        {
+            ShowWindow window = null;
+            if (windowType == WindowType.PreviewWindow)
+                window = configuration.PreviewWindow;
+            else if ((int)windowType - 2 < App.PlayWindowList.Count)
+                window = App.PlayWindowList[(int)windowType - 2];
+            window?.Dispatcher.BeginInvoke(new Action(() => window.ExecuteCommand(controlName, command, value)));
+        }
+
+        private void Window_PreviewKeyDown(object sender, KeyEventArgs e)
+        {
+            if (pages.Visibility != Visibility.Visible || e.OriginalSource is System.Windows.Controls.TextBox)
+                return;
+            e.Handled = commandButton.ExecuteShortcut(e.Key == Key.System ? e.SystemKey : e.Key,
+                Keyboard.Modifiers.HasFlag(ModifierKeys.Shift), Keyboard.Modifiers.HasFlag(ModifierKeys.Alt), Keyboard.Modifiers.HasFlag(ModifierKeys.Control));
+        }
+
+        // a macro name sent by another instance ("Send to other instances")
+        private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        {
+            if (msg == WM_COPYDATA && pages.Visibility == Visibility.Visible)
+            {
+                ShowWindow.COPYDATASTRUCT data = Marshal.PtrToStructure<ShowWindow.COPYDATASTRUCT>(lParam);
+                commandButton.ExecuteByName(data.lpData, false);
+                handled = true;
+            }
+            return IntPtr.Zero;
+        }
+
+        /// <summary>SVRequestList: a caption request has been sent.</summary>
+        public void SetRequestInfo()
+        {
+            textBlockStatus.Text = ml.ml_string(751, "Request sent...");
+        }
+
+        /// <summary>SVRequestList: the answer to the caption request.</summary>
+        public void SetRequestResult(bool isOk)
+        {
+            textBlockStatus.Text = isOk ? ml.ml_string(752, "Request received") : ml.ml_string(753, "Request failed");
+        }
+
+        private void Window_Closing(object sender, CancelEventArgs e)
+        {
+            App.Closing = true;
+            configuration.Stop(true);
+            configuration.SaveSettings();
+            connection.SaveSettings();
+            controls.SaveSettings();
+            PriroNexConfig.Instance.SaveRegistryValue();
+            configuration.Configuration_Closed(this, e);
+            connection.Connection_Closed(this, e);
+            controls.Controls_Closed(this, e);
+            commandButton.CommandButtons_Closed(this, e);
+            designer.Designer_Closed(this, e);
+            dbViewer.DBViewer_Closed(this, e);
+            checkPassword.CheckPassword_Closed(this, e);
         }
     }
 }

@@ -1,11 +1,8 @@
 using DynloadXaml;
 using PriroNex.BaseClass;
 using PriroNex.Class;
-using PriroNex.Class.CP;
-using PriroNex.Control;
 using MultiLang;
 using SkiaSharp;
-using SkiaSharp.Views.Desktop;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -26,7 +23,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using VidGrabNoForm.VideoGrabberWPF;
-using SkiaSharp.Views.WPF;
 using Point = System.Windows.Point;
 namespace PriroNex
 {
@@ -110,7 +106,8 @@ namespace PriroNex
             if (msg == WM_COPYDATA)
             {
                 COPYDATASTRUCT strct = (COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(COPYDATASTRUCT));
-                Dispatcher.BeginInvoke(CopyData, this, new EventArgsText(strct.lpData));
+                if (CopyData != null)
+                    Dispatcher.BeginInvoke(CopyData, this, new EventArgsText(strct.lpData));
             }
             return hwnd;
         }
@@ -637,7 +634,7 @@ namespace PriroNex
                 JpegBitmapEncoder encoder = new JpegBitmapEncoder();
                 encoder.Frames.Add(BitmapFrame.Create(BS));
                 encoder.Save(stream);
-                return stream.GetBuffer();
+                return stream.ToArray();
             }
         }       
 
@@ -659,7 +656,8 @@ namespace PriroNex
 
         public void SetWebcamOff()
         {
-            Dispatcher.BeginInvoke(WebcamImageReceived, this, null);
+            if (WebcamImageReceived != null)
+                Dispatcher.BeginInvoke(WebcamImageReceived, this, null);
         }
 
         internal void SetChildControl(FrameworkElement parent, FrameworkElement uiElement, bool selectControl, bool rootControl, SVTreeViewItem oldItem, bool fromFile, SemaphoreSlim signal, int? oldIndex = null)

@@ -1,6 +1,7 @@
 using PriroNex.BaseClass;
 using PriroNex.Class;
 using SkiaSharp;
+using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -195,7 +196,7 @@ namespace PriroNex
             if (block == _isBlockUpdateTemp || disposed)
                 return;
 
-            base.SetBlockUpdate(block);
+            _isBlockUpdateTemp = block;
 
             if (!firstUpdate && updateData && !_isBlockUpdate && !_isBlockUpdateTemp)
             {
@@ -610,7 +611,6 @@ namespace PriroNex
                 }
             }
 
-            lastText = text.Trim();
             CheckDataForVisibility();
             firstUpdate = false;
         }

@@ -13,11 +13,9 @@ using System.Windows.Media.Effects;
 using PriroNex.BaseClass;
 using PriroNex.Class;
 using System.Windows.Media.Imaging;
-using PriroNex.BorderAdorner;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using SkiaSharp.Views.WPF;
-using SharpVk;
 using System.ComponentModel;
 using System.Runtime.Versioning;
 
@@ -1540,7 +1538,7 @@ namespace PriroNex.Controls
 									}));
 								}));
 							}
-							YResize(treeViewItem, perc);
+							SetOpacity(treeViewItem, perc);
                             contextMenu.IsOpen = false;
 
                         }
@@ -1623,7 +1621,7 @@ namespace PriroNex.Controls
                 _previewWindow.Dispatcher.BeginInvoke((Action)(() =>
                 {
                     App.UndoList.AddItemRemove(this._previewWindow.SaveToStringBuilder().ToString(), control);
-                    App.UndoList.AddItemAdd(this._previewWindow.SaveToStringBuilder().ToString(), Designer.GetTypeName(typeof(SVDBText)));
+                    App.UndoList.AddItemAdd(this._previewWindow.SaveToStringBuilder().ToString(), Designer.GetTypeName(newType));
                     
                     using (System.Threading.SemaphoreSlim signal0 = new System.Threading.SemaphoreSlim(0, 1))
                     {
@@ -1653,6 +1651,7 @@ namespace PriroNex.Controls
                     {
                         control.Dispatcher.BeginInvoke((Action)(() =>
                         {
+                            control.Opacity = perc;
                         }));
                     }
                     SetOpacity(childItem, perc);

@@ -68,7 +68,7 @@ namespace PriroNex.Class
 						Parallel.ForEach(ControlList.ToList(), svUserControl =>
 						{
 							if (svUserControl is IDBControl x)
-								x.UpdateDB();
+								x.UpdateDB(false);
 						});
 					}
 				}
@@ -89,7 +89,7 @@ namespace PriroNex.Class
 								{
 									svUserControl.LastPollingEvent = now;
 									if (svUserControl is IDBControl x)
-										x.UpdateDB();
+										x.UpdateDB(false);
 								}
 							}
 						}
@@ -117,7 +117,7 @@ namespace PriroNex.Class
 							if (forceRefresh || (svUserControl as IDBControl).RefreshOnTickStopEvent)
 							{
 								// refresh
-								(svUserControl as IDBControl).UpdateDB();
+								(svUserControl as IDBControl).UpdateDB(false);
 							}
 						}
 					});
@@ -193,7 +193,7 @@ namespace PriroNex.Class
 
 				foreach (SVUserControl svUserControl in ControlList)
 				{
-					svUserControl.UpdateDB();
+					svUserControl.UpdateDB(false);
 					svUserControl.LastPollingEvent = start;
 				}
 				pollingTimer.Start();
@@ -305,7 +305,7 @@ namespace PriroNex.Class
 			{
 				if (svUserControl is IDBControl)
 				{
-					(svUserControl as IDBControl).UpdateDB();
+					(svUserControl as IDBControl).UpdateDB(false);
 				}
 			}
 
@@ -321,7 +321,7 @@ namespace PriroNex.Class
 			{
 				if (svUserControl is IDBControl)
 				{
-					(svUserControl as IDBControl).UpdateDB();
+					(svUserControl as IDBControl).UpdateDB(false);
 				}
 			}
 		}

@@ -1,4 +1,3 @@
-using DataAccess.DataSources;
 using Microsoft.Win32;
 using PriroNex.Class;
 using MultiLang;
@@ -6,7 +5,6 @@ using Newtonsoft.Json.Linq;
 using SkiaSharp;
 using SkiaSharp.Views.WPF;
 using SVPropertyGrid;
-using SVPropertyGrid.Utils;
 using System;
 using System.Drawing;
 using System.Linq;
@@ -280,7 +278,7 @@ namespace PriroNex.BaseClass
                             if (maximumActiveFrameIndex.HasValue)
                             {
                                 updateSpriteTime = updateSpriteTime + TimeSpan.FromMilliseconds(maximumInFrameIndex.Value * currentSpriteTimeLapse);
-                                activeFrameIndex = maximumInFrameIndex.Value - currentIndex;
+                                activeFrameIndex = currentIndex - maximumInFrameIndex.Value;
                                 currentIndex = activeFrameIndex.Value;
                             }
                             else if (inListSKImage != null && inListSKImage.Count > 0)
@@ -312,7 +310,7 @@ namespace PriroNex.BaseClass
                     if (currentIndex >= maximumActiveFrameIndex.Value)
                     {
                         activeFrameIndex = currentIndex % maximumActiveFrameIndex.Value;
-                        updateSpriteTime = updateSpriteTime + TimeSpan.FromMilliseconds(currentIndex / maximumActiveFrameIndex.Value * maximumInFrameIndex.Value * currentSpriteTimeLapse);
+                        updateSpriteTime = updateSpriteTime + TimeSpan.FromMilliseconds(currentIndex / maximumActiveFrameIndex.Value * maximumActiveFrameIndex.Value * currentSpriteTimeLapse);
                         activeFrameIndex = currentIndex - maximumActiveFrameIndex.Value;
                     }
                     else
@@ -549,10 +547,15 @@ namespace PriroNex.BaseClass
                 }
 
                 control.BorderBrush = null;
-                if ((control.GetType() == typeof(SVDataControl)) || (control.GetType() == typeof(SVDataControlPanel)))
+                if (control.GetType() == typeof(SVDataControl))
                 {
                     ((SVDataControl)control).RankingControl = true;
                     ((SVDataControl)control).Row = rowRank;
+                }
+                else if (control.GetType() == typeof(SVDataControlPanel))
+                {
+                    ((SVDataControlPanel)control).RankingControl = true;
+                    ((SVDataControlPanel)control).Row = rowRank;
                 }
                 if (setShow)
                 {

@@ -71,7 +71,7 @@ namespace PriroNex.BaseClass
 
                     if (!IsToRedrawAll())
                     {
-                        ThreadedWeakEventManager.AddHandler(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
+                        ThreadedWeakEventManager.AddHandler<Multimedia.Timer, EventArgs>(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
                     }
                 }
                 else if (maximumActiveFrameIndex != null)
@@ -85,7 +85,7 @@ namespace PriroNex.BaseClass
 
                     if (!IsToRedrawAll())
                     {
-                        ThreadedWeakEventManager.AddHandler(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
+                        ThreadedWeakEventManager.AddHandler<Multimedia.Timer, EventArgs>(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
                     }
                 }
 
@@ -321,7 +321,7 @@ namespace PriroNex.BaseClass
                                 {
                                     if (!IsToRedrawAll())
                                     {
-                                        ThreadedWeakEventManager.AddHandler(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
+                                        ThreadedWeakEventManager.AddHandler<Multimedia.Timer, EventArgs>(this, Globals.Instance.MMTimer, "Tick", timerUpdateImage_Tick);
                                     }
                                 }
                             }
@@ -584,7 +584,7 @@ namespace PriroNex.BaseClass
         #region BackgroundList property
         internal void SetBackgroundListImage(SkiaSharp.SKImage original, int position)
         {
-            SkiaSharp.SKImage target = original.Subset(new SkiaSharp.SKRectI(0, position + (int)this.Height, (int)this.Width, (int)this.Height));
+            SkiaSharp.SKImage target = original.Subset(new SkiaSharp.SKRectI(0, position, (int)this.Width, position + (int)this.Height));
             defaultListBackground = defaultBackground = target;
             Background = defaultBackground;
         }

@@ -2,12 +2,12 @@ using ColorPicker;
 using FastSerializer;
 using Microsoft.Win32;
 using PriroNex.Class;
-using PriroNex.Input;
 using MultiLang;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Speech.Recognition;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -41,6 +41,8 @@ public partial class CommandButtons : UserControl
 
         }
         catch { }
+        ModifyCommandButton += EditCommandButton;
+        StartSpeech();
     }
 
     public PreviewWindow PreviewWindow { get => _previewWindow; set => _previewWindow = value; }
@@ -867,7 +869,7 @@ public partial class CommandButtons : UserControl
         try
         {
             int index = buttonsPanel.Children.IndexOf(selectedNewLine);
-            buttonsPanel.Children.RemoveAt(index - 1);
+            buttonsPanel.Children.RemoveAt(index);
         }
         catch { }
         popupNewLine.IsOpen = false;
@@ -911,7 +913,6 @@ public partial class CommandButtons : UserControl
                             {
                                 i++;
                             }
-                            i--;
                         }
                         buttonsPanel.Children.Remove(selectedButton);
                         buttonsPanel.Children.Insert(i, selectedButton);
@@ -954,7 +955,7 @@ public partial class CommandButtons : UserControl
         {
             using (ColorPickerDialog dialog = new ColorPickerDialog())
             {
-                if (selectedButton.Background != null)
+                if (selectedButton.BorderBrush != null)
                 {
                     System.Windows.Media.Color color = ((SolidColorBrush)selectedButton.BorderBrush).Color;
                     dialog.SelectedColor = System.Drawing.Color.FromArgb(color.A, color.R, color.G, color.B);
@@ -1096,7 +1097,7 @@ public partial class CommandButtons : UserControl
 
     public bool ExecuteShortcut(MacroEnum macro)
     {
-        if (macro == MacroEnum.MacroEnumNone)
+        if (macro == MacroEnum.NoMacro)
             return false;
         bool executed = false;
         for (int i = 0; i < buttonsPanel.Children.Count; ++i)
@@ -1163,7 +1164,7 @@ public partial class CommandButtons : UserControl
 
                 string spc = SVCommandButton.GetSpeech((MacroEnum)sc, false);
 
-                if (sc != (int)MacroEnum.MacroEnumNone && spc != null)
+                if (sc != (int)MacroEnum.NoMacro && spc != null)
                 {
                     gs.Add(spc);
                 }
@@ -1184,7 +1185,7 @@ public partial class CommandButtons : UserControl
             }
             else
             {
-                int i = 3;
+                int i = 2;
                 while (comboBoxWindowType.Items.Count != 12)
                 {
                     ListBoxItem item = new ListBoxItem();
@@ -1363,5 +1364,73 @@ public partial class CommandButtons : UserControl
             }
         }
         return executed;
+    }
+    /// <summary>The macro editor: CommandGrid over the preview's element commands (and the macros offered to other macros).</summary>
+    private void EditCommandButton(object sender, EventArgs e)
+    {
+        SVCommandButton button = sender as SVCommandButton;
+        if (button == null || _previewWindow == null)
+            return;
+        List<CommandList> commands = _previewWindow.Dispatcher.Invoke(() => _previewWindow.GetCommandList());
+        foreach (object child in buttonsPanel.Children)
+            if (child is SVCommandButton macro && macro.MacroVisibility)
+                commands.Add(new CommandList { ElementName = macro.Text + ml.ml_string(605, " (MACRO)"), MacroVisibility = true, Commands = { CommandIndex.StartMacroCommand, CommandIndex.StopMacroCommand } });
+        CommandGrid grid = new() { Owner = Application.Current.MainWindow, ShortCut = button.ShortCut, SendToOtherInstances = button.SendToOtherInstances, MacroVisibility = button.MacroVisibility };
+        grid.SetListCommandEvent(button.ListCommandEvent, commands);
+        if (grid.ShowDialog() == true)
+        {
+            button.ShortCut = grid.ShortCut;
+            button.SendToOtherInstances = grid.SendToOtherInstances;
+            button.MacroVisibility = grid.MacroVisibility;
+            OnCommandCountChanged(this);
+        }
+    }
+
+    private SpeechRecognitionEngine speech;
+    private bool speechStarted;
+    private MacroBox macroBox;
+
+    /// <summary>Voice macros: listens for the spoken shortcuts (GetGrammar); nothing happens where no recognizer is installed.</summary>
+    private void StartSpeech()
+    {
+        try
+        {
+            speech = new SpeechRecognitionEngine();
+            speech.SetInputToDefaultAudioDevice();
+            speech.SpeechRecognized += Speech_Recognized;
+            CommandCountChanged += (s, e) => LoadSpeechGrammar();
+        }
+        catch { speech = null; }
+    }
+
+    private void LoadSpeechGrammar()
+    {
+        try
+        {
+            List<string> words = GetGrammar();
+            speech.UnloadAllGrammars();
+            if (words.Count == 0)
+                return;
+            speech.LoadGrammar(new Grammar(new GrammarBuilder(new Choices(words.Distinct().ToArray()))));
+            if (!speechStarted)
+                speech.RecognizeAsync(RecognizeMode.Multiple);
+            speechStarted = true;
+        }
+        catch { }
+    }
+
+    private void Speech_Recognized(object sender, SpeechRecognizedEventArgs e)
+    {
+        string word = e.Result.Text;
+        Dispatcher.BeginInvoke(new Action(() =>
+        {
+            if (macroBox != null)
+                return;
+            macroBox = new MacroBox(SVCommandButton.CheckSpeech(word), word) { Owner = Application.Current.MainWindow };
+            macroBox.ShowDialog();
+            if (macroBox.Result)
+                ExecuteShortcut(macroBox.Macro);
+            macroBox = null;
+        }));
     }
 }

@@ -1,6 +1,4 @@
-using ColorCalibr;
 using DataAccess;
-using Debug;
 using PriroNex.Class;
 using Microsoft.Win32;
 using MultiLang;
@@ -10,16 +8,11 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Windows;
 using System.Windows.Controls;
-using Window_and_dll;
 using System.Net;
 using System.IO.MemoryMappedFiles;
 using System.Text.Json;
-using VisualStudio;
-using static PriroNex.Class.DatabaseImage;
-using Config;
 using System.Net.Security;
 using VidGrabNoForm;
-using LogiShowLib;
 using System.Windows.Input;
 namespace PriroNex.Controls
 {
@@ -62,7 +55,7 @@ namespace PriroNex.Controls
         public Connection()
         {
             InitializeComponent();
-            if (!VisualStudio.IsDesignMode)
+            if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
             {
                 if (PriroNexConfig.Instance.GetRegistryValue<string>("Server") != string.Empty)
                 {
@@ -742,7 +735,7 @@ namespace PriroNex.Controls
                     textBoxDBConnectionString.Text = "Data Source =";
                     break;
                 case DatabaseType.SqlServer:
-                    textBoxDBConnectionString.Text = "Data Source = ; Persist Security Info = False; Mode = Read; MultipleActiveResultSets = True";
+                    textBoxDBConnectionString.Text = "Data Source = ; Persist Security Info = False; MultipleActiveResultSets = True";
                     break;
                 case DatabaseType.MySql:
                     textBoxDBConnectionString.Text = "Server = 127.0.0.1; Database = ; Uid = root; Pwd = ;";

@@ -16,7 +16,6 @@ namespace PriroNex.Controls
     {
         #region TEST MODE
 
-        private int ROW_COUNT;
 
         private void TestData()
         {

@@ -203,7 +203,7 @@ namespace PriroNex.Controls
                 return MultiLang.ml.ml_string(331, "Request List");
             else if (type == typeof(SVCounter))
                 return MultiLang.ml.ml_string(378, "Counter");
-            else if (type == typeof(SVCounter))
+            else if (type == typeof(SVPath))
                 return MultiLang.ml.ml_string(510, "Path");
             else if (type == typeof(SVImage))
                 return MultiLang.ml.ml_string(209, "Image");

@@ -22,27 +22,16 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using PriroNex.BaseClass;
 using PriroNex.Class;
-using PriroNex.Class.Adorners;
 using SVPropertyGrid;
 using Microsoft.Win32;
-using SharpGL.OpenGLCommon;
 using System.IO.Packaging;
 using System.Windows.Interop;
 using DataAccess;
 using System.Security.Cryptography;
-using AudioInterop;
 using MLRuntime;
 using MultiLang;
-using NativeLib;
-using SVPropertyGrid.ItemsEditor;
-using SVPropertyGrid.Items;
-using SVPropertyGrid.Extensions;
-using WeatherProviderBaseLib;
 using SkiaSharp;
 using DynloadXaml;
-using LLM;
-using SharpVk;
-using DeviceSharp;
 
 namespace PriroNex.Controls
 {
@@ -51,30 +40,12 @@ namespace PriroNex.Controls
     /// </summary>
     public partial class Designer : UserControl
     {
-        public event SelectedElementChangedHandler SelectedElementChanged;
+        public event ShowWindow.SelectedElementChangedHandler SelectedElementChanged;
         public event TestEventHandler TestEvent;
         public event EventHandler DataChanged;
+        public delegate void TestEventHandler(object sender, EventArgs e);
+        private delegate void EventRaiser(EventArgs e);
 
-        internal System.Windows.Controls.Canvas DesignerPanel;
-        internal System.Windows.Controls.Label label5;
-        internal System.Windows.Controls.Button buttonLoad;
-        internal System.Windows.Controls.Button buttonCopy;
-        internal System.Windows.Controls.Button buttonGetData;
-        internal System.Windows.Controls.ComboBox comboBoxSVControls;
-        internal System.Windows.Controls.Button buttonSave;
-        internal System.Windows.Controls.Button buttonPaste;
-        internal System.Windows.Controls.Button buttonRemove;
-        internal System.Windows.Controls.Button buttonTest;
-        internal System.Windows.Controls.CheckBox checkBoxShowAdorner;
-        internal System.Windows.Controls.CheckBox checkBoxShowOtherAdorners;
-        internal System.Windows.Controls.Button buttonAddControl;
-        internal System.Windows.Controls.Button buttonRemoveAll;
-        internal System.Windows.Controls.Button buttonCompactMemory;
-        internal System.Windows.Controls.Button buttonResetTest;
-        internal System.Windows.Controls.Button buttonUndo;
-        internal System.Windows.Controls.ToolTip redoTooltip;
-        internal System.Windows.Controls.StackPanel stackPanelUndo;
-        internal SVPropertyGrid.PropertyGrid propertyGrid;
 
         PlayWindow _playWindow;
         private PreviewWindow _previewWindow = null;
@@ -190,6 +161,7 @@ namespace PriroNex.Controls
 
             propertyGrid.HelpVisible = false;
             propertyGrid.TextVisible = true;
+            propertyGrid.ItemsSource = items;
 			MLRuntime.MLRuntime.LanguageChanged += ml_UpdateControls_2;
 		}
 

@@ -52,7 +52,7 @@ namespace PriroNex
                     IDbCommand dbcmd = null;
                     IDataReader reader = null;
 
-                    if (App.DatabaseView.ExecuteReader(query, out dbcmd, out reader))
+                    if (App.DatabaseView.ExecuteReader(query, ref dbcmd, ref reader))
                     {
                         try
                         {
@@ -140,7 +140,7 @@ namespace PriroNex
                 dbData = ((_isEmpty) ? string.Empty : lastText);
                 if (!ChechCondition(dbData))
                 {
-                    Hide(TimeSpan.Zero, GetTime());
+                    Hide(TimeSpan.Zero, GetTime(), false);
                 }
                 else
                 {
@@ -154,7 +154,7 @@ namespace PriroNex
             {
                 if (_isEmpty)
                 {
-                    Hide(TimeSpan.Zero, GetTime());
+                    Hide(TimeSpan.Zero, GetTime(), false);
                 }
                 else
                 {

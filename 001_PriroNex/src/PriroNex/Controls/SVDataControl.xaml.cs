@@ -747,7 +747,7 @@ namespace PriroNex
             {
                 if (!ChechCondition(_isEmpty ? string.Empty : Text))
                 {
-                    Hide(TimeSpan.Zero, GetTime());
+                    Hide(TimeSpan.Zero, GetTime(), false);
                     return;
                 }
 
@@ -759,7 +759,7 @@ namespace PriroNex
             else if (_linkDataToVisibility)
             {
                 if (_isEmpty)
-                    Hide(TimeSpan.Zero, GetTime());
+                    Hide(TimeSpan.Zero, GetTime(), false);
                 else
                     Show(TimeSpan.Zero, GetTime());
             }

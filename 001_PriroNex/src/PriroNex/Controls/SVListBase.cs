@@ -1,9 +1,5 @@
-using Tallelor.Utility;
-using DataAccess.Models;
-using DataAccess.Query;
 using PriroNex.BaseClass;
 using PriroNex.Class;
-using PriroNex.Commands;
 using System;
 using System.ComponentModel;
 using System.Collections.Generic;
@@ -94,7 +90,7 @@ namespace PriroNex
         internal List<string> listDatas = new List<string>();
         Storyboard moveStoryboard = null;
         int maxItemsForPage = 0;
-        ListInsertDirectionType insertDirection = ListInsertDirectionType.DirectionBottomTop;
+        ListInsertDirectionType insertDirection = ListInsertDirectionType.DirectionTopBottom;
         const int PAGE_DEAD_TIME = 1;
         bool inMoovingControls = false;
         internal int _maxItemCount = DEFAULT_MAX_ITEM_COUNT;
@@ -308,7 +304,7 @@ namespace PriroNex
                 {
                     return;
                 }
-                if (VisibilityState == PriroNex.BaseClass.SVUserControl.VisibilityState.Showed)
+                if (_visibilityState == PriroNex.BaseClass.SVUserControl.VisibilityState.Showed)
                 {
                     if (this is SVRequestList)
                     {
@@ -607,11 +603,11 @@ namespace PriroNex
 
         internal TimeSpan GetMaxChildrenTimeToHide()
         {
-            TimeSpan maxTimeToHide = TimeSpan.MaxValue;
+            TimeSpan maxTimeToHide = TimeSpan.Zero;
 
             foreach (SVPanel o in RankPanel.VirtualChildren)
             {
-                if (maxTimeToHide > o.MaxTimeToHide)
+                if (maxTimeToHide < o.MaxTimeToHide)
                 {
                     maxTimeToHide = o.MaxTimeToHide;
                 }
@@ -3410,7 +3406,7 @@ namespace PriroNex
                     {
                         if (currentSVUserControl.RowRank > rowToAdd)
                         {
-                            currentSVUserControl.SetRowRank((int)(currentSVUserControl.RowRank + 1 + (fromRow - 1)), false);
+                            currentSVUserControl.SetRowRank((int)(currentSVUserControl.RowRank + 1), false);
                             if (top + 2 * PanelHeight(currentSVUserControl) <= base.Height)
                             {
                                 currentSVUserControl.SetValue(Canvas.LeftProperty, (double)0);

@@ -27,7 +27,7 @@ namespace PriroNex
         public SVPath()
         {
 #if !DEBUGTEST
-            this.Title = PriroNex.MultiLang.ml.ml_string(510, "Path");
+            this.Title = MultiLang.ml.ml_string(510, "Path");
 #endif
             ClipToBounds = true;
 
@@ -570,7 +570,7 @@ namespace PriroNex
             }
             else
             {
-                if (((TransformGroup)this.RenderTransform).Children.Count > 0)
+                if (((TransformGroup)this.RenderTransform).Children.Count > 3)
                 {
                     this.ClipToBounds = true;
                     (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = -((double)(this.Width * (maxPerc - actualPerc) / maxPerc));

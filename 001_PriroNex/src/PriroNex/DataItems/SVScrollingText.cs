@@ -1,10 +1,7 @@
 using System.Windows.Controls;
 using PriroNex.BaseClass;
 using Newtonsoft.Json;
-using PriroNex.Preview;
-using PriroNex.DataBindings;
 using System.Windows;
-using DbOperations;
 using System.Web;
 using SkiaSharp;
 

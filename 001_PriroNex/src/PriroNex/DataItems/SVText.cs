@@ -4,14 +4,10 @@ using System.Windows.Controls;
 using PriroNex.BaseClass;
 using System.ComponentModel;
 using Newtonsoft.Json;
-using PriroNex.Preview;
-using PriroNex.DataBindings;
 using System.Windows.Input;
 using System.Windows;
-using DbOperations;
 using System.Web;
 using System.Threading;
-using PriroNex.SkiaPrimitives;
 using SkiaSharp;
 
 namespace PriroNex

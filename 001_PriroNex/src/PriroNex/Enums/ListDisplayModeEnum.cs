@@ -5,6 +5,7 @@ namespace PriroNex
     public enum ListDisplayModeEnum
     {
         Stack,
+        AlwaysVisible = Stack,
         FIFOStack,
         Wrap,
         FIFOWrap,

@@ -287,7 +287,7 @@ namespace PriroNex
                         }
                         #endregion per non ribisognare la rieccozione inutilmente
 
-                        if (InsertAnimationDuration != 0 && ListDisplayMode == DisplayMode.Std)
+                        if (InsertAnimationDuration != 0 && ListDisplayMode == ListDisplayModeEnum.Stack)
                         {
                             if (ListType == ListTypeEnum.Ranking || ListType == ListTypeEnum.RankingLap)
                             {
@@ -357,7 +357,7 @@ namespace PriroNex
                             newItemCount = _maxItemCount;
                         }
 
-                        if (InsertAnimationDuration != 0 && ListDisplayMode == DisplayMode.Std)
+                        if (InsertAnimationDuration != 0 && ListDisplayMode == ListDisplayModeEnum.Stack)
                         {
                             if (ListType == ListTypeEnum.Ranking || ListType == ListTypeEnum.RankingLap)
                             {

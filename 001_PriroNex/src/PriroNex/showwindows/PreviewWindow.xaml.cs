@@ -1,5 +1,4 @@
 using PriroNex.BaseClass;
-using MLNativeFunctions;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

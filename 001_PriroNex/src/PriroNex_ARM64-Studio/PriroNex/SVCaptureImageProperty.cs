@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Keycode;
 using static PriroNex.GenericFunctions;
 using System.Windows.Controls.Primitives;
 

@@ -375,6 +375,15 @@ namespace PriroNex.Class
                     }
                     catch { }
                 }
+                if (version.Trim() == "3.5.28.0")
+                {
+                    try
+                    {
+                        AddRegistryKey("ServerPort", string.Empty);
+                        version = "3.5.28.1";
+                    }
+                    catch { }
+                }
 
                 SetRegistryValue<string>(userSetting, "Version", version);
             

@@ -18,7 +18,6 @@ using System.Windows.Threading;
 using Multimedia;
 using PriroNex.BaseClass;
 using PriroNex.Class;
-using PriroNex.Functions;
 using MultiLang;
 using SkiaSharp;
 
@@ -167,6 +166,8 @@ namespace PriroNex
             {
                 var newValue = (TimePrecision)e.NewValue;
                 newSVTimer.timePrecision = newValue;
+                if (newSVTimer.timePrecision == TimePrecision.Millliseconds)
+                    newSVTimer.timePrecision = TimePrecision.Cents;
                 newSVTimer.SetIndices();
                 newSVTimer.ShowTime(newSVTimer.lastTime, newSVTimer.lastRunningState);
             }
@@ -549,10 +550,10 @@ namespace PriroNex
 
             base.SetEvents(contentPresenter, root, treeViewItem, playDestroyMethod, isPlayWindow, rootControl, fromFile);
 
-            startButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "StartButton", null);
-            stopButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "StopButton", null);
-            resetButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "ResetButton", null);
-            splitButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "SplitButton", null);
+            startButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "StartButton");
+            stopButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "StopButton");
+            resetButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "ResetButton");
+            splitButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "SplitButton");
 
             ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, startButton, "Click", new EventHandler<EventArgs>(Start));
             ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, stopButton, "Click", new EventHandler<EventArgs>(Stop));

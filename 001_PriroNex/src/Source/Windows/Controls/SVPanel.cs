@@ -203,12 +203,12 @@ namespace PriroNex
                     base.SetEvents(contentPresenter, root, treeViewItem, playDestroyMethod, isPlayWindow, rootControl, fromFile);
 
                     buttonBlockUpdate = GenericFunctions.FindVisualChild<Button>(contentPresenter, "BlockUpdateButton");
-                    ThreadedWeakEventManager.AddHandler(this, buttonBlockUpdate, "Click", BlockUpdate);
+                    ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, buttonBlockUpdate, "Click", BlockUpdate);
 
                     buttonBlockUpdate.Visibility = Visibility.Hidden;
 
                     refreshButton = GenericFunctions.FindVisualChild<Button>(contentPresenter, "RefreshButton");
-                    ThreadedWeakEventManager.AddHandler(this, refreshButton, "Click", Update);
+                    ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, refreshButton, "Click", Update);
                 }
             }
         }
@@ -569,7 +569,7 @@ namespace PriroNex
 
                         (element as SVDataControlPanel).SetAllDBDataElabText(text);
                     }
-                    if (element is SVDataControl)
+                    else if (element is SVDataControl)
                     {
                         if (((element as SVDataControl).DataElab != null) && ((element as SVDataControl).DataElab.Name.StartsWith("DatabaseCell")))
                         {
@@ -865,7 +865,7 @@ namespace PriroNex
                     FrameworkElement element = Objects[i];
                     if (element is SVDataControlPanel)
                     {
-                        if (!((element as SVDataControl).IsEmpty) || !(element as SVPanel).CheckIfAllEmpty())
+                        if (!((element as SVDataControlPanel).IsEmpty) || !(element as SVPanel).CheckIfAllEmpty())
                         {
                             return false;
                         }
@@ -908,8 +908,8 @@ namespace PriroNex
             {
                 _treeViewItem.Dispatcher.BeginInvoke(new Action(() =>
                 {
-                    ThreadedWeakEventManager.RemoveHandler(this, buttonBlockUpdate, "Click", BlockUpdate);
-                    ThreadedWeakEventManager.RemoveHandler(this, refreshButton, "Click", Update);
+                    ThreadedWeakEventManager.RemoveHandler<Button, EventArgs>(this, buttonBlockUpdate, "Click", BlockUpdate);
+                    ThreadedWeakEventManager.RemoveHandler<Button, EventArgs>(this, refreshButton, "Click", Update);
 
                     buttonBlockUpdate = null;
                     refreshButton = null;
@@ -929,7 +929,7 @@ namespace PriroNex
                             if (fe is Button)
                             {
                                 fe.Tag = null;
-                                ThreadedWeakEventManager.RemoveHandler(this, fe, "Click", bButton_Click);
+                                ThreadedWeakEventManager.RemoveHandler<FrameworkElement, EventArgs>(this, fe, "Click", bButton_Click);
                                 BindingOperations.ClearBinding(fe, ContentControl.ContentProperty);
                                 BindingOperations.ClearBinding(fe, DockPanel.VisibilityProperty);
                             }
@@ -1099,7 +1099,7 @@ namespace PriroNex
                         controlsGridDockPanel.Tag = control;
                         if (dockPanel != null)
                         {
-                           controlsGridDockPanel.Children.Insert(index++, label);
+                           dockPanel.Children.Insert(index++, label);
                         }
                         else
                         {
@@ -1120,7 +1120,7 @@ namespace PriroNex
                         textbox.MinWidth = 100;
                         if (dockPanel != null)
                         {
-                            controlsGridDockPanel.Children.Insert(index++, textbox);
+                            dockPanel.Children.Insert(index++, textbox);
                         }
                         else
                         {
@@ -1137,11 +1137,11 @@ namespace PriroNex
                                 //rimuovo il pulsante se esiste
 
                                 bool visibilityOverride = false;
-                                for (int i1 = 0; i1 < controlsGridDockPanel.Children.Count; i1++)
+                                for (int i1 = 0; i1 < (dockPanel ?? controlsGridDockPanel).Children.Count; i1++)
                                 {
-                                    if (controlsGridDockPanel.Children[i1] is Button && ((Button)controlsGridDockPanel.Children[i1]).Tag == button)
+                                    if ((dockPanel ?? controlsGridDockPanel).Children[i1] is Button && ((Button)(dockPanel ?? controlsGridDockPanel).Children[i1]).Tag == button)
                                     {
-                                        controlsGridDockPanel.Children.RemoveAt(i1);
+                                        (dockPanel ?? controlsGridDockPanel).Children.RemoveAt(i1);
                                         break;
                                     }
                                 }
@@ -1151,13 +1151,13 @@ namespace PriroNex
                                 if (!visibilityOverride)
                                 {
                                     Button b = new Button();
-                                    ThreadedWeakEventManager.AddHandler(this, b, "Click", bButton_Click);
+                                    ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, b, "Click", bButton_Click);
                                     b.Margin = new Thickness(0, 0, 3, 0);
                                     b.Tag = button;
 
                                     if (dockPanel != null)
                                     {
-                                        controlsGridDockPanel.Children.Insert(index++, b);
+                                        dockPanel.Children.Insert(index++, b);
                                     }
                                     else
                                     {
@@ -1188,7 +1188,7 @@ namespace PriroNex
                             binding2.Mode = System.Windows.Data.BindingMode.OneWay;
                             binding2.Path = new PropertyPath("Visibility");
                             binding2.UpdateSourceTrigger = System.Windows.Data.UpdateSourceTrigger.PropertyChanged;
-                            controlsGridDockPanel.SetBinding(DockPanel.VisibilityProperty, binding2);
+                            (dockPanel ?? controlsGridDockPanel).SetBinding(DockPanel.VisibilityProperty, binding2);
                         }
                     }
 

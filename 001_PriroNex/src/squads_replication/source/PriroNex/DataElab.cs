@@ -6,7 +6,6 @@ using System.Data.SqlTypes;
 using System.Linq;
 using System.Text;
 using System.Windows;
-using static PriroNex.DbMysqlWrapper;
 
 namespace PriroNex
 {
@@ -569,6 +568,7 @@ namespace PriroNex
             PenaltyImp,
             PenaltyTMax,
             GapPreviousRun,
+            NotSet,
         }
 
         public static string GetTypeDataControlString(DataType typeDataControl)
@@ -885,11 +885,11 @@ namespace PriroNex
         {
             try
             {
-                if (data.StartsWith("\x14") && data.Length == 31)
+                if (data.StartsWith("\x14", StringComparison.Ordinal) && data.Length == 31)
                 {
                     char recType = GenericFunctions.ParseCharFromString(data, 8);
                     int time_prec = GenericFunctions.ParseNumberFromString(data, 23, 3); // da 1 a 216
-                    int time_mode = GenericFunctions.ParseStringNumberFromString(data, 19, 1); // da 0 a 2                    
+                    int time_mode = GenericFunctions.ParseNumberFromString(data, 19, 1); // da 0 a 2                    
 
                     int rp = 1;
                     bool isBlue = false;

@@ -1,6 +1,6 @@
 using Microsoft.Data.SqlClient;
 using Microsoft.Data.Sqlite;
-using PriroNex.Main;
+using PriroNex.BaseClass;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-using SharpVk;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -484,6 +483,8 @@ namespace PriroNex
                     }
                     Background = (Brush)System.Windows.Application.Current.Resources["DeactiveItemBackground"];
                 }));
+            if (setActiveState == null)
+                return;
             TimeSpan tmpTS = setActiveState.StartTime;
             WindowType windowType = setActiveState.WindowType;
             for (int i = 0; i < listCommandEvent.Count; i++)

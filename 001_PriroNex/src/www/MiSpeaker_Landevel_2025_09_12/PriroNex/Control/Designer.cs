@@ -1,10 +1,8 @@
 using DeckLinkAPI;
 using PriroNex.BaseClass;
 using PriroNex.Class;
-using PriroNex.Utility;
 using Newtonsoft.Json;
 using SkiaSharp;
-using SkiaSharp.VkSvg;
 using SVPropertyGrid;
 using System;
 using System.Collections.Generic;
@@ -35,14 +33,14 @@ namespace PriroNex.Controls
                 PropertyItemDouble doubleItem = sender as PropertyItemDouble;
                 if (_previewWindow.SelectedElement == null) return;
                 SetDoubleItem(doubleItem, true);
-                App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+                App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
                 this.Dispatcher.BeginInvoke(new EventRaiser(OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
             });
         }
 
         void SetDoubleItem(PropertyItemDouble doubleItem, bool canRefreshProperties)
         {
-            object obj = _previewWindow.SelectedElement.GetProperty();
+            object obj = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
             Type objType = obj.GetType();
             SVProperty elementProperty = obj as SVProperty;
 
@@ -93,7 +91,7 @@ namespace PriroNex.Controls
             {
                 elementProperty.HideTransitionDuration = TimeSpan.FromMilliseconds(doubleItem.Value);
             }
-            else if (doubleItem.Tag == MultiLang.ml.ml_string(593, "Rotation Degree"))
+            else if (doubleItem.Tag == MultiLang.ml.ml_string(590, "Rotation degree"))
             {
                 elementProperty.RotationDegree = doubleItem.Value;
             }
@@ -158,14 +156,14 @@ namespace PriroNex.Controls
 
                 if (_previewWindow.SelectedElement == null) return;
                 SetIntItem(intItem, true);
-                App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+                App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
                 this.Dispatcher.BeginInvoke(new EventRaiser(OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
             });
         }
 
         void SetIntItem(PropertyItemInt32 intItem, bool canRefreshProperties)
         {
-            object obj = _previewWindow.SelectedElement.GetProperty();
+            object obj = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
             Type objType = obj.GetType();
             SVProperty elementProperty = obj as SVProperty;
 
@@ -350,14 +348,14 @@ namespace PriroNex.Controls
 
                 if (_previewWindow.SelectedElement == null) return;
                 SetCmbItem(cmbItem, true);
-                App.UndoList.AddItemWithProperties(_previewWindow.SelectedElement, items);
+                App.UndoList.AddItemWithProperties((SVUserControl)_previewWindow.SelectedElement, items);
                 this.Dispatcher.BeginInvoke(new EventRaiser(OnDataChanged), DispatcherPriority.Normal, EventArgs.Empty);
             });
         }
 
         void SetCmbItem(PropertyItemDropDownList cmbItem, bool canRefreshProperties)
         {
-            object obj = _previewWindow.SelectedElement.GetProperty();
+            object obj = ((SVUserControl)_previewWindow.SelectedElement).GetProperty();
             Type objType = obj.GetType();
             SVProperty elementProperty = obj as SVProperty;
 

@@ -11,7 +11,6 @@ using System.Text;
 using System.Windows.Resources;
 using System.Windows.Markup;
 using System.Text.RegularExpressions;
-using SVGlyphLib;
 using DynloadXaml;
 using SVPropertyGrid;
 

@@ -1,0 +1,8 @@
+namespace PriroNex
+{
+    public enum RunningState
+    {
+        Stopped,
+        Running
+    }
+}

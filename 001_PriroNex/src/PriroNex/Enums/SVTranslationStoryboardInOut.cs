@@ -1,0 +1,8 @@
+namespace PriroNex
+{
+    public enum SVTranslationStoryboardInOut
+    {
+        In,
+        Out
+    }
+}

@@ -1,0 +1,14 @@
+namespace PriroNex
+{
+    public enum TransitionDirection
+    {
+        Top,
+        Down,
+        Left,
+        Right,
+        TopLeft,
+        TopRight,
+        DownLeft,
+        DownRight
+    }
+}

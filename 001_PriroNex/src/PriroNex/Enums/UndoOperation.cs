@@ -1,0 +1,9 @@
+namespace PriroNex
+{
+    public enum UndoOperation
+    {
+        Add,
+        Remove,
+        Update
+    }
+}
