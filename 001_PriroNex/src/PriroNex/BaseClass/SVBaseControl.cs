@@ -467,6 +467,8 @@ namespace PriroNex.BaseClass
             group.Children.Add(new RotateTransform());
             group.Children.Add(new TranslateTransform());
             RenderTransform = group;
+            // the transitions scale, grow and rotate the element about its centre
+            RenderTransformOrigin = new Point(0.5, 0.5);
         }
 
         /// <summary>A new element of the given type with this element's settings (used to change an element's type).</summary>
