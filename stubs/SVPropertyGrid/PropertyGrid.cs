@@ -203,7 +203,12 @@ namespace SVPropertyGrid
             if (item is PropertyItemString str)
             {
                 if (str.ShowExpandButton && (str.GetType() == typeof(PropertyItemString) || str is PropertyItemMemo))
-                    AddButton(editor, "\u2026", () => ExpandButtonPressed?.Invoke(this, str));
+                    AddButton(editor, "\u2026", () =>
+                    {
+                        string old = str.Value;
+                        ExpandButtonPressed?.Invoke(this, str);
+                        if (str is PropertyItemMemo && str.Value != old) str.Change(str.Value); // a memo edited there is applied by its own ValueChanged
+                    });
                 box = AddText(editor, str.Value, s => { str.Change(s); return true; }, str is PropertyItemMemo);
             }
         }

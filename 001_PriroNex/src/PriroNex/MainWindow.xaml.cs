@@ -27,7 +27,9 @@ namespace PriroNex
             controls.CopyControl += (sender, e) => designer.Copy();
             controls.PasteControl += (sender, e) => designer.Paste();
             controls.DeleteControl += (sender, e) => designer.Remove();
-            controls.HideAllControls += (sender, e) => controls.HideAll();
+            // a window's "Hide All" stops the macros running on that window
+            controls.HideAllControls += (sender, e) => commandButton.Reset(sender is PreviewWindow ? WindowType.PreviewWindow : (WindowType)(App.PlayWindowList.IndexOf(sender as PlayWindow) + 2), true);
+            designer.CmdButtons = commandButton;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
@@ -67,7 +69,14 @@ namespace PriroNex
             checkPassword.Visibility = Visibility.Collapsed;
             pages.Visibility = Visibility.Visible;
             if (App.IsForCreateTemplate)
-                configuration.Start();
+                configuration.Loaded += StartTemplate;
+        }
+
+        // the Config page fills its output settings in its Loaded, which comes only once the pages are shown
+        private void StartTemplate(object sender, RoutedEventArgs e)
+        {
+            configuration.Loaded -= StartTemplate;
+            configuration.Start();
         }
 
         // raised on the new window's own thread
@@ -76,6 +85,11 @@ namespace PriroNex
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 PlayWindow playWindow = sender as PlayWindow;
+                if (playWindow != null)
+                {
+                    playWindow.CopyData -= ShowWindow_CopyData;
+                    playWindow.CopyData += ShowWindow_CopyData;
+                }
                 controls.PlayWindow = playWindow;
                 designer.PlayWindow = playWindow;
                 controls.CreateTreeViewRoot();
@@ -84,10 +98,16 @@ namespace PriroNex
 
         private void Configuration_NewPreviewWindow(object sender, EventArgs e)
         {
+            // still on the preview's thread: Controls hides the window here when its check box is off
+            controls.PreviewWindow = sender as PreviewWindow;
+            if (sender is PreviewWindow newPreview)
+            {
+                newPreview.CopyData += ShowWindow_CopyData;
+                newPreview.EndLoadingControls += PreviewWindow_EndLoadingControls;
+            }
             Dispatcher.BeginInvoke(new Action(() =>
             {
                 PreviewWindow previewWindow = sender as PreviewWindow;
-                controls.PreviewWindow = previewWindow;
                 commandButton.PreviewWindow = previewWindow;
                 designer.PreviewWindow = previewWindow;
                 controls.CreateTreeViewRoot();
@@ -98,6 +118,22 @@ namespace PriroNex
                     previewWindow.Dispatcher.BeginInvoke(new Action(() => previewWindow.Load(file)));
                 }
             }));
+        }
+
+        // a loaded page that holds its macro set (SVBasicCanvas.CommandButtons): on the preview's thread
+        private void PreviewWindow_EndLoadingControls(object sender, EventArgsFileLoaded e)
+        {
+            PreviewWindow previewWindow = (PreviewWindow)sender;
+            string macros = previewWindow.xCanvas.CommandButtons;
+            previewWindow.xCanvas.CommandButtons = null;
+            if (!string.IsNullOrEmpty(macros))
+                Dispatcher.BeginInvoke(new Action(() => commandButton.LoadFromString(macros)));
+        }
+
+        // WM_COPYDATA that another instance sent to an output window of this one
+        private void ShowWindow_CopyData(object sender, EventArgsText e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => commandButton.ExecuteByName(e.Text, false)));
         }
 
         private void CommandButton_OnCommand(string controlName, CommandIndex command, WindowType windowType, string value)

@@ -413,6 +413,7 @@ namespace PriroNex
                 if (type.Name == "SVAudio" && SelectedElement != null)
                 {
                     OnInfo(this, new EventArgsInfo(ml.ml_string(701, "Please add audio only in the Root")));
+                    signal.Release();
                     return;
                 }
                 FrameworkElement element;

@@ -1531,6 +1531,7 @@ namespace PriroNex.Controls
 							{
 								control.Dispatcher.BeginInvoke((Action)(() =>
 								{
+									control.Opacity = perc;
 									treeViewItem.Dispatcher.BeginInvoke((Action)(() =>
 									{
 										treeViewItem.IsSelected = true;

@@ -52,7 +52,7 @@ namespace PriroNex.Controls
             {
                 if (!(o is SVTreeViewItem item))
                     continue;
-                if (passed && item.SVUserControl != null && (item.SVUserControl.Title ?? string.Empty).IndexOf(textBox.Text, StringComparison.CurrentCultureIgnoreCase) >= 0)
+                if (passed && item.SVUserControl != null && (item.Name ?? string.Empty).IndexOf(textBox.Text, StringComparison.CurrentCultureIgnoreCase) >= 0)
                     return item;
                 if (item == after)
                     passed = true;

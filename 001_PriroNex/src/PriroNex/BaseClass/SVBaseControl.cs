@@ -99,6 +99,8 @@ namespace PriroNex.BaseClass
             {
                 _background = value;
                 CheckUpdateLayer();
+                if (value is SKImage && !firstTimeSetEvents)
+                    SetOnDispatcher(UpdateLottieLayer);
             }
         }
 
@@ -132,7 +134,7 @@ namespace PriroNex.BaseClass
                 if (_dataText == value)
                     return;
                 _dataText = value;
-                if (!(this is SVPath) && !(this is SVListBase))
+                if (!(this is SVPath) && !(this is SVListBase) && !(this is SVDBPanel))
                     SetOnDispatcher(() => Text = value);
                 RaisePropertyChanged("DataText");
             }
@@ -528,8 +530,24 @@ namespace PriroNex.BaseClass
         {
             SVBaseControl control = (SVBaseControl)d;
             if (!control.firstTimeSetEvents)
+            {
                 control.ResizeOnString();
+                control.UpdateLottieLayer();
+            }
             control.RaisePropertyChanged("Text");
+        }
+
+        /// <summary>A child of an SVLottie is shown in its LottieLayer: hands its text and image on and redraws the parent.</summary>
+        private void UpdateLottieLayer()
+        {
+            if (!(SVParent is SVLottie lottie))
+                return;
+            bool isTime = (this is SVDataControl data && data.IsTime()) || this is SVTimer;
+            int precision = this is SVDataControl d ? d.GetTimePrecision() : this is SVTimer timer ? timer.GetTimePrecision() : 0;
+            lottie.SetText(this, Text, isTime, precision, this is SVDataControl && ResizeFontOnString ? (int)ResizeFontOnStringMode : (int?)null);
+            if (_background is SKImage image)
+                lottie.SetImage(this, image);
+            lottie.CheckUpdateLayer();
         }
 
         private static void Dimension_PropertyChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

@@ -1,3 +1,5 @@
+using System.Windows;
+
 namespace PriroNex.BaseClass
 {
     public abstract partial class SVUserControl
@@ -12,7 +14,11 @@ namespace PriroNex.BaseClass
             {
                 if (string.IsNullOrEmpty(DataText))
                     return null;
-                return -(Padding.Top + BorderThickness.Top + FontFamily.Baseline * FontSize);
+                // as SVBaseControl.DrawText places a single line: centred in the height less the text margins
+                SkiaSharp.SKFontMetrics metrics = skFont.Metrics;
+                Thickness margin = TextMargin;
+                double height = ElementHeight - margin.Top - margin.Bottom;
+                return -(margin.Top + (height - (metrics.Descent - metrics.Ascent)) / 2 - metrics.Ascent);
             }
         }
     }

@@ -214,6 +214,7 @@ namespace PriroNex.Controls
             if (fileName != String.Empty && xamlStringBeforeLoad != String.Empty )
             {
                 App.UndoList.AddItemAdd(xamlStringBeforeLoad, "");
+                xamlStringBeforeLoad = String.Empty;
                 Dispatcher.BeginInvoke((Action)(() =>
                 {
                     CheckUndo();

@@ -62,6 +62,8 @@ namespace PriroNex
             MultiMonitor = multiMonitor;
             this.testRendering = testRendering;
             this.useMaxFrameRate = useMaxFrameRate;
+            // another instance may send its macro names here (Process.MainWindowHandle can be this window), as to PreviewWindow
+            SourceInitialized += (s, e) => System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle).AddHook(WndProc);
         }
 
         /// <summary>Interlaced output with max frame rate: each frame is woven from two fields rendered half a frame apart.</summary>

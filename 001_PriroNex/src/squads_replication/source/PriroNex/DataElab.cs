@@ -1176,7 +1176,7 @@ namespace PriroNex
                         }
                         else
                         {
-                            ((DataElabItem)App.ResourceData["TimeMilliseconds"]).Value = iTempo;
+                            ((DataElabItem)App.ResourceData["TimeMilliseconds" + (isBlue ? "Blue" : "")]).Value = iTempo;
                             ((DataElabItem)App.ResourceData["Time" + (isBlue ? "Blue" : "")]).Text = tempo;
                         }
                         ((DataElabItem)App.ResourceData["Rank" + (isBlue ? "Blue" : "")]).Text = rank;
