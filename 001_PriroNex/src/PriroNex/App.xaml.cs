@@ -29,6 +29,10 @@ namespace PriroNex
             Resources["HeaderBackground"] = new SolidColorBrush(ConfigColor(config, "HeaderBackground"));
             Resources["ActiveItemBackground"] = new SolidColorBrush(ConfigColor(config, "ActiveItemBackground"));
             Resources["DeactiveItemBackground"] = new SolidColorBrush(ConfigColor(config, "DeactiveItemBackground"));
+            // the flag folder of the Config page (empty: the Flags folder beside the program, as its "X" button sets it)
+            FlagFolder = config.GetRegistryValue<string>("FlagFolder");
+            if (string.IsNullOrEmpty(FlagFolder))
+                FlagFolder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"Flags\");
 
             int instances = Process.GetProcessesByName(Process.GetCurrentProcess().ProcessName).Length;
             PriroNexInstance = instances > 1 ? " (" + instances + ")" : string.Empty;

@@ -96,7 +96,7 @@ namespace PriroNex.Controls
 
         private void Configuration_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!(System.Windows.Application.Current is App))
+            if (!(System.Windows.Application.Current is App) || loaded) // MainWindow's tabs load the page again at each visit
                 return;
 
             if (PriroNexConfig.Instance.GetRegistryValue<int>("Language") == -1)

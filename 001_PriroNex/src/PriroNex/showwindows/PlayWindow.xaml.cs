@@ -64,6 +64,8 @@ namespace PriroNex
             this.useMaxFrameRate = useMaxFrameRate;
             // another instance may send its macro names here (Process.MainWindowHandle can be this window), as to PreviewWindow
             SourceInitialized += (s, e) => System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle).AddHook(WndProc);
+            // the webcam's frames (Connection starts the preview) reach WebcamImageReceived through ShowWindow's handler
+            SourceInitialized += (s, e) => App.videoGrabber.OnFrameRefresh += videoGrabber_OnFrameRefresh;
         }
 
         /// <summary>Interlaced output with max frame rate: each frame is woven from two fields rendered half a frame apart.</summary>
@@ -177,6 +179,9 @@ namespace PriroNex
         {
             if (rate <= 0)
                 return;
+            // SVBaseControl.GetTime() on this output reads the frame time; the first play window drives it
+            if (App.PlayWindowList.IndexOf(this) <= 0)
+                Globals.Instance.PlayWindowTime += TimeSpan.FromSeconds(1 / rate);
             ClockGroup[] clocks;
             lock (App.ListClockGroup)
                 clocks = App.ListClockGroup.ToArray();
@@ -217,6 +222,7 @@ namespace PriroNex
         private void Window_Closing(object sender, CancelEventArgs e)
         {
             Stop();
+            App.videoGrabber.OnFrameRefresh -= videoGrabber_OnFrameRefresh;
             if (!App.Closing)
                 ClearControls();
             Window_Closing();
