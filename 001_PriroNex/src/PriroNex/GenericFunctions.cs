@@ -69,7 +69,7 @@ namespace PriroNex
             SVUserControl control = item.SVUserControl;
             if (!onlyChildren && control != null)
             {
-                if ((onlyWithoutTransition && control.TransitionIndex != 0) || (skipMacroVisibility && control.MacroVisibility))
+                if ((onlyWithoutTransition && control.Dispatcher.Invoke(() => control.TransitionIndex) != 0) || (skipMacroVisibility && control.MacroVisibility))
                     return;
                 control.Show(TimeSpan.Zero, time);
             }

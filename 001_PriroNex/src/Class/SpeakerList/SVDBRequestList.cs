@@ -31,8 +31,8 @@ namespace PriroNex
             {
                 if (IsDisposed)
                     return;
-                if (textBox != null && textBox.Text.Trim() != DataText.Trim())
-                    textBox.Text = DataText.Trim();
+                TextBox box = textBox; // the tree's text box lives on the main window's thread
+                box?.Dispatcher.BeginInvoke(new Action(() => { if (box.Text.Trim() != DataText.Trim()) box.Text = DataText.Trim(); }));
                 RefreshItems(this, EventArgs.Empty);
             }));
         }

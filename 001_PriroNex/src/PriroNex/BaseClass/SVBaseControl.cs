@@ -326,6 +326,21 @@ namespace PriroNex.BaseClass
             base.OnVisualParentChanged(oldParent);
         }
 
+        /// <summary>Pages do not save the data context (the element itself) nor the opacity mask brush (made again from OpacityMaskSourceString).</summary>
+        protected override bool ShouldSerializeProperty(DependencyProperty dp)
+        {
+            return dp != DataContextProperty && dp != OpacityMaskProperty && base.ShouldSerializeProperty(dp);
+        }
+
+        /// <summary>A children container read from XAML holds its children in Children only: they become its elements.</summary>
+        protected override void OnInitialized(EventArgs e)
+        {
+            if (Content is IVirtualPanel objects && Content is Panel panel && objects.Count == 0)
+                foreach (FrameworkElement child in panel.Children)
+                    objects.VirtualChildren.Add(child);
+            base.OnInitialized(e);
+        }
+
         /// <summary>The children container (the element's Content: a VirtualCanvas, or a VirtualDockPanel when IsDock).</summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public virtual IVirtualPanel Objects
@@ -354,15 +369,17 @@ namespace PriroNex.BaseClass
         {
             if (_baseDisposed)
                 return;
+            // Content is read on the element's own thread only
+            if (!Dispatcher.CheckAccess())
+            {
+                if (_Objects == null)
+                    Dispatcher.Invoke(GetContent);
+                return;
+            }
             if (_Objects == null)
                 _Objects = Content as IVirtualPanel;
             if (_Objects != null && ReferenceEquals(Content, _Objects))
                 return;
-            if (!Dispatcher.CheckAccess())
-            {
-                Dispatcher.Invoke(GetContent);
-                return;
-            }
             if (_Objects == null)
                 _Objects = IsDock ? (IVirtualPanel)new VirtualDockPanel() : new VirtualCanvas();
             Content = _Objects;
@@ -482,7 +499,7 @@ namespace PriroNex.BaseClass
             {
                 DependencyProperty dp = values.Current.Property;
                 object value = values.Current.Value;
-                if (dp.ReadOnly || dp == ContentProperty || dp == DataContextProperty || dp.Name == "VisualStateGroups" || value is Expression
+                if (dp.ReadOnly || dp == ContentProperty || dp == DataContextProperty || dp == TemplateProperty || dp.Name == "VisualStateGroups" || value is Expression
                     || value is Visual || (value is System.Collections.ICollection && !(value is Freezable))
                     || (dp.OwnerType.IsInstanceOfType(this) && !dp.OwnerType.IsAssignableFrom(type)))
                     continue;

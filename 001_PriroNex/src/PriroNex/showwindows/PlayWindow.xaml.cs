@@ -202,7 +202,7 @@ namespace PriroNex
         private void PlaceOnMonitor()
         {
             int monitor = Application.Current.Dispatcher.Invoke(() =>
-                GenericFunctions.FindVisualChild<PriroNex.Controls.Configuration>(Application.Current.MainWindow)?.PlayWindowMonitor ?? 0);
+                ((MainWindow)Application.Current.MainWindow).configuration.PlayWindowMonitor);
             System.Windows.Forms.Screen[] screens = System.Windows.Forms.Screen.AllScreens;
             if (monitor <= 0 || screens.Length == 0)
                 return;

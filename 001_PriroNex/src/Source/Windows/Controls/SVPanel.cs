@@ -160,7 +160,7 @@ namespace PriroNex
             return Objects.VirtualChildren;
         }
 
-        [DesignerSerializationVisibility(DesignerSerializationVisibility.Visible)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public override IVirtualPanel Objects
         {
             get
@@ -929,7 +929,7 @@ namespace PriroNex
                             if (fe is Button)
                             {
                                 fe.Tag = null;
-                                ThreadedWeakEventManager.RemoveHandler<FrameworkElement, EventArgs>(this, fe, "Click", bButton_Click);
+                                ThreadedWeakEventManager.RemoveHandler<Button, EventArgs>(this, fe, "Click", bButton_Click);
                                 BindingOperations.ClearBinding(fe, ContentControl.ContentProperty);
                                 BindingOperations.ClearBinding(fe, DockPanel.VisibilityProperty);
                             }
