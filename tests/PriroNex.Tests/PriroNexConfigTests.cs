@@ -47,5 +47,18 @@ namespace PriroNex.Tests
             Assert.Equal(19200, Cfg.GetRegistryValue<int>("BaudRate"));
             Assert.Equal(1.25, Cfg.GetRegistryValue<double>("XScale"));
         }
+
+        // only keys of the seed or the migration chain are written; a missing key reads as "", -1 or false
+        [Fact]
+        public void UnknownKeysAreNotSavedAndReadAsDefaults()
+        {
+            Cfg.SetRegistryValue("NoSuchKey", 7);
+            Cfg.SaveRegistryValue();
+            Cfg.ReLoadUserSettings();
+            Assert.Equal(-1, Cfg.GetRegistryValue<int>("NoSuchKey"));
+            Assert.Equal(string.Empty, Cfg.GetRegistryValue<string>("NoSuchKey"));
+            Assert.False(Cfg.GetRegistryValue<bool>("NoSuchKey"));
+            Assert.Equal(9, Cfg.GetRegistryValue("NoSuchKey", 9));
+        }
     }
 }
