@@ -53,8 +53,7 @@ namespace PriroNex
 
         private static Color ConfigColor(PriroNexConfig config, string key)
         {
-            uint argb = Convert.ToUInt32(config.GetRegistryValue<string>(key), 16);
-            return Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+            return Convert.ToUInt32(config.GetRegistryValue<string>(key), 16).UIntToColor();
         }
     }
 }
