@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using MultiLang;
 using PriroNex.Class;
 
@@ -27,8 +28,8 @@ namespace PriroNex
             controls.CopyControl += (sender, e) => designer.Copy();
             controls.PasteControl += (sender, e) => designer.Paste();
             controls.DeleteControl += (sender, e) => designer.Remove();
-            // a window's "Hide All" stops the macros running on that window
-            controls.HideAllControls += (sender, e) => commandButton.Reset(sender is PreviewWindow ? WindowType.PreviewWindow : (WindowType)(App.PlayWindowList.IndexOf(sender as PlayWindow) + 2), true);
+            controls.HideAllControls += Controls_HideAllControls;
+            connection.Message += Connection_Message;
             designer.CmdButtons = commandButton;
         }
 
@@ -69,14 +70,21 @@ namespace PriroNex
             checkPassword.Visibility = Visibility.Collapsed;
             pages.Visibility = Visibility.Visible;
             if (App.IsForCreateTemplate)
-                configuration.Loaded += StartTemplate;
+                Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(StartTemplate));
         }
 
-        // the Config page fills its output settings in its Loaded, which comes only once the pages are shown
-        private void StartTemplate(object sender, RoutedEventArgs e)
+        // once the Config page has filled its output settings (its Loaded) and the shown pages are laid out;
+        // through the Start button, so that the page knows its output is running
+        private void StartTemplate()
         {
-            configuration.Loaded -= StartTemplate;
-            configuration.Start();
+            configuration.buttonStart.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent, configuration.buttonStart));
+        }
+
+        // the tab headers show one page and leave the others Hidden, so that they stay laid out and loaded
+        private void PageHeaders_SelectionChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            for (int i = 0; i < pageHost.Children.Count; i++)
+                pageHost.Children[i].Visibility = i == pageHeaders.SelectedIndex ? Visibility.Visible : Visibility.Hidden;
         }
 
         // raised on the new window's own thread
@@ -136,6 +144,21 @@ namespace PriroNex
             Dispatcher.BeginInvoke(new Action(() => commandButton.ExecuteByName(e.Text, false)));
         }
 
+        // a window's "Hide All" stops the macros running on that window
+        private void Controls_HideAllControls(object sender, EventArgs e)
+        {
+            if (sender is PreviewWindow)
+                commandButton.Reset(WindowType.PreviewWindow, true);
+            else
+                commandButton.Reset((WindowType)(App.PlayWindowList.IndexOf(sender as PlayWindow) + 2), true);
+        }
+
+        // the timing server's and the operators' lines: raised on a socket thread
+        private void Connection_Message(object sender, Controls.MessageEventArgs e)
+        {
+            Dispatcher.BeginInvoke(new Action(() => textBlockStatus.Text = e.Message));
+        }
+
         private void CommandButton_OnCommand(string controlName, CommandIndex command, WindowType windowType, string value)
         {
             ShowWindow window = null;
@@ -160,7 +183,8 @@ namespace PriroNex
             if (msg == WM_COPYDATA && pages.Visibility == Visibility.Visible)
             {
                 ShowWindow.COPYDATASTRUCT data = Marshal.PtrToStructure<ShowWindow.COPYDATASTRUCT>(lParam);
-                commandButton.ExecuteByName(data.lpData, false);
+                // after the message returns, so that the sending instance does not wait on the macro
+                Dispatcher.BeginInvoke(new Action(() => commandButton.ExecuteByName(data.lpData, false)));
                 handled = true;
             }
             return IntPtr.Zero;

@@ -1,6 +1,7 @@
 using DeckLinkCard;
 using PriroNex.Class;
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.Threading;
@@ -56,6 +57,7 @@ namespace PriroNex.Controls
 
 		public int PlayWindowMonitor;
 		private Thread deckLinkThread;
+		private List<Thread> deckLinkThreads = new List<Thread>(); // every spooler started: one each time a play window is set
 		private Size defaultSizeView;
 		private string[] emulatorTestRenderingResolution = new []
 		{"1024x768 30fps DISPLAY", "1280x720 30fps DISPLAY", "1920x1080 30fps DISPLAY", "1920x1080 50fps DISPLAY",
@@ -83,7 +85,7 @@ namespace PriroNex.Controls
 		
 		private int playWindowCounter = 1;
         public string currentCulture = "en";
-		private AutoResetEvent closeThread = new AutoResetEvent(false);
+		private ManualResetEvent closeThread = new ManualResetEvent(false); // one Set wakes every spooler
 		#endregion
 
         #region Initialization
@@ -96,7 +98,7 @@ namespace PriroNex.Controls
 
         private void Configuration_Loaded(object sender, RoutedEventArgs e)
         {
-            if (!(System.Windows.Application.Current is App) || loaded) // MainWindow's tabs load the page again at each visit
+            if (!(System.Windows.Application.Current is App))
                 return;
 
             if (PriroNexConfig.Instance.GetRegistryValue<int>("Language") == -1)
@@ -230,6 +232,7 @@ namespace PriroNex.Controls
                         deckLinkThread.Name = "Emulator spooler";
                         deckLinkThread.Priority = ThreadPriority.Lowest;
                         deckLinkThread.Start();
+                        deckLinkThreads.Add(deckLinkThread);
                         break;
                     }
 
@@ -240,6 +243,7 @@ namespace PriroNex.Controls
                         deckLinkThread.Name = "DeckLink spooler";
                         deckLinkThread.Priority = ThreadPriority.Lowest;
                         deckLinkThread.Start();
+                        deckLinkThreads.Add(deckLinkThread);
                         break;
                     }
             }
@@ -709,7 +713,9 @@ namespace PriroNex.Controls
 			if (deckLinkThread != null)
             {
 			    closeThread.Set();
-			    deckLinkThread.Join();
+			    foreach (var thread in deckLinkThreads)
+			        thread.Join();
+			    deckLinkThreads.Clear();
 		        deckLinkThread = null;
             }
 

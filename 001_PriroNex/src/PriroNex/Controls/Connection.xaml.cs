@@ -594,7 +594,7 @@ namespace PriroNex.Controls
                 App.videoGrabber.SetCameraControl(TCameraControl.cc_Focus, true, false, App.videoGrabber.CameraControlDefault(TCameraControl.cc_Focus));
                 if (App.PlayWindowList.Count != 0)
                 {
-                    App.videoGrabber.GetNearestVideoSize(App.PlayWindowList[0].GetWidth(), App.PlayWindowList[0].GetHeight(), out int Width, out int Height);
+                    App.videoGrabber.GetNearestVideoSize(App.PlayWindowList[0].DefaultWidth, App.PlayWindowList[0].DefaultHeight, out int Width, out int Height);
                     App.videoGrabber.VideoSize = App.videoGrabber.VideoSizeIndex(Width.ToString() + "x" + Height.ToString());
                 }
                 App.videoGrabber.StartPreview();
