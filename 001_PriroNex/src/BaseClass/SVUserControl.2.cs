@@ -501,6 +501,12 @@ namespace PriroNex.BaseClass
             if (App.Closing || disposed)
                 return;
 
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.Invoke(() => timerUpdateImage_Tick(sender, e), DispatcherPriority.Send);
+                return;
+            }
+
             if (Visibility != Visibility.Hidden) // it is visible or hiding
             {
                 if (updateSpriteTime != null)
@@ -514,7 +520,7 @@ namespace PriroNex.BaseClass
                         else
                             valueIncrement = (int)(actualPlayTime.TotalMilliseconds - updateSpriteTime.Value.TotalMilliseconds) / currentSpriteTimeLapse;
 
-                        Dispatcher.Invoke(() => UpdateSprite(valueIncrement), DispatcherPriority.Send);
+                        UpdateSprite(valueIncrement);
 
                         lastNextFrame = actualPlayTime;
                     }

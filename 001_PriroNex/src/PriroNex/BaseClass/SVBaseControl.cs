@@ -27,8 +27,6 @@ namespace PriroNex.BaseClass
 
         public static DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(SVBaseControl),
             new FrameworkPropertyMetadata(string.Empty, FrameworkPropertyMetadataOptions.AffectsRender, Text_PropertyChanged));
-        public static DependencyProperty TitleProperty = DependencyProperty.Register("Title", typeof(string), typeof(SVBaseControl),
-            new FrameworkPropertyMetadata(string.Empty));
         public static DependencyProperty FontUriProperty = DependencyProperty.Register("FontUri", typeof(string), typeof(SVBaseControl),
             new FrameworkPropertyMetadata(string.Empty, Dimension_PropertyChanged));
         public static new DependencyProperty ForegroundProperty = DependencyProperty.Register("Foreground", typeof(Color), typeof(SVBaseControl),
@@ -111,11 +109,7 @@ namespace PriroNex.BaseClass
             set { SetValue(ForegroundProperty, value); }
         }
 
-        public string Title
-        {
-            get { return (string)GetValue(TitleProperty); }
-            set { SetValue(TitleProperty, value); }
-        }
+        public string Title { get; set; } = string.Empty;
 
         /// <summary>The text drawn on the element.</summary>
         public virtual string Text

@@ -421,6 +421,12 @@ namespace PriroNex.BaseClass
 
         private void DatabaseView_MainDataChanged(object sender, EventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => DatabaseView_MainDataChanged(sender, e)));
+                return;
+            }
+
             if (Visibility != Visibility.Visible)
             {
                 return;
@@ -430,6 +436,12 @@ namespace PriroNex.BaseClass
         }
         private void DatabaseView_DataSelectionChanged(object sender, EventArgs e)
         {
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => DatabaseView_DataSelectionChanged(sender, e)));
+                return;
+            }
+
             if (Visibility != Visibility.Visible)
             {
                 return;

@@ -1373,8 +1373,12 @@ public partial class CommandButtons : UserControl
             return;
         List<CommandList> commands = _previewWindow.Dispatcher.Invoke(() => _previewWindow.GetCommandList());
         foreach (object child in buttonsPanel.Children)
+        {
             if (child is SVCommandButton macro && macro.MacroVisibility)
+            {
                 commands.Add(new CommandList { ElementName = macro.Text + ml.ml_string(605, " (MACRO)"), MacroVisibility = true, Commands = { CommandIndex.StartMacroCommand, CommandIndex.StopMacroCommand } });
+            }
+        }
         CommandGrid grid = new() { Owner = Application.Current.MainWindow, ShortCut = button.ShortCut, SendToOtherInstances = button.SendToOtherInstances, MacroVisibility = button.MacroVisibility };
         grid.SetListCommandEvent(button.ListCommandEvent, commands);
         if (grid.ShowDialog() == true)

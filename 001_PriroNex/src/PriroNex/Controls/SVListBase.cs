@@ -54,6 +54,8 @@ namespace PriroNex
         System.Timers.Timer nextFifo = null;
         internal SKImage imageBackground = null;
         internal Button buttonNextPage = null;
+        /// <summary>Whether buttonNextPage is visible, for the element's own thread (the button belongs to the UI thread).</summary>
+        internal bool nextPageVisible = true;
         internal Button buttonClear = null;
         internal int pageCount = 0;
         TimeSpan initialShowTime;
@@ -1126,6 +1128,7 @@ namespace PriroNex
 
                         buttonStartScrolling.Visibility = scrollingButtonVisible;
                         buttonStopScrolling.Visibility = scrollingButtonVisible;
+                        startScrollingVisible = scrollingButtonVisible == Visibility.Visible;
                     }), new object[] { });
                 }
                 ResetList();
@@ -4126,7 +4129,7 @@ namespace PriroNex
         {
             base.GetCommands(commands);
             commands.Add(CommandIndex.SVListBase_Clear);
-            if (buttonNextPage != null && buttonNextPage.Visibility == System.Windows.Visibility.Visible)
+            if (buttonNextPage != null && nextPageVisible)
             {
                 commands.Add(CommandIndex.SVListBase_NextPage);
             }
@@ -4141,7 +4144,7 @@ namespace PriroNex
                     ResetItemCount();
                     return true;
                 }
-                else if (buttonNextPage != null && buttonNextPage.Visibility == Visibility.Visible && command == CommandIndex.SVListBase_NextPage)
+                else if (command == CommandIndex.SVListBase_NextPage && buttonNextPage != null && nextPageVisible)
                 {
                     NextPage();
                     return true;
@@ -4176,6 +4179,7 @@ namespace PriroNex
                     {
                         buttonNextPage.Visibility = Visibility.Collapsed;
                     }
+                    nextPageVisible = buttonNextPage.Visibility == Visibility.Visible;
                 }), new object[] { });
             }
         }

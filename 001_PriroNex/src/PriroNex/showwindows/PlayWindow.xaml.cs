@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
@@ -66,6 +67,24 @@ namespace PriroNex
             SourceInitialized += (s, e) => System.Windows.Interop.HwndSource.FromHwnd(new System.Windows.Interop.WindowInteropHelper(this).Handle).AddHook(WndProc);
             // the webcam's frames (Connection starts the preview) reach WebcamImageReceived through ShowWindow's handler
             SourceInitialized += (s, e) => App.videoGrabber.OnFrameRefresh += videoGrabber_OnFrameRefresh;
+            WebcamImageReceived += PlayWindow_WebcamImageReceived;
+        }
+
+        /// <summary>A webcam frame (JPEG) shown behind the elements, on this window's thread; null (SetWebcamOff) clears it.</summary>
+        private void PlayWindow_WebcamImageReceived(object sender, EventArgsWebcamImageReceived e)
+        {
+            if (e == null)
+            {
+                PlayCanvas.Background = null;
+                return;
+            }
+            BitmapImage frame = new BitmapImage();
+            frame.BeginInit();
+            frame.CacheOption = BitmapCacheOption.OnLoad;
+            frame.StreamSource = new MemoryStream(e.Bitmap);
+            frame.EndInit();
+            frame.Freeze();
+            PlayCanvas.Background = new ImageBrush(frame);
         }
 
         /// <summary>Interlaced output with max frame rate: each frame is woven from two fields rendered half a frame apart.</summary>

@@ -54,6 +54,7 @@ namespace PriroNex
                                 svsc.buttonStartScrolling.Visibility = Visibility.Visible;
                                 svsc.buttonStopScrolling.Visibility = Visibility.Visible;
                             }
+                            svsc.startScrollingVisible = svsc.buttonStartScrolling.Visibility == Visibility.Visible;
                         }
                     });
                 }
@@ -604,6 +605,8 @@ namespace PriroNex
 
         internal Button buttonStartScrolling;
         internal Button buttonStopScrolling;
+        /// <summary>Whether buttonStartScrolling is visible, for the element's own thread (the button belongs to the UI thread).</summary>
+        internal bool startScrollingVisible = true;
         public override void SetEvents(ContentPresenter contentPresenter, SVTreeViewItem root, SVTreeViewItem treeViewItem, Action<SVUserControl, bool, SemaphoreSlim> playDestroyMethod, bool isPlayWindow, bool rootControl, bool fromFile)
         {
             if (contentPresenter == null) return;
@@ -638,6 +641,7 @@ namespace PriroNex
                         buttonStartScrolling.Visibility = Visibility.Visible;
                         buttonStopScrolling.Visibility = Visibility.Visible;
                     }
+                    startScrollingVisible = buttonStartScrolling.Visibility == Visibility.Visible;
                 });
                 DependencyObject fwe = null;
                 fwe = this;
@@ -651,7 +655,7 @@ namespace PriroNex
         public override void GetCommands(List<CommandIndex> commands)
         {
             base.GetCommands(commands);
-            if (buttonStartScrolling != null && buttonStartScrolling.Visibility == Visibility.Visible)
+            if (buttonStartScrolling != null && startScrollingVisible)
             {
                 commands.Add(CommandIndex.SVScrollingControl_StartScroll);
                 commands.Add(CommandIndex.SVScrollingControl_StopScroll);

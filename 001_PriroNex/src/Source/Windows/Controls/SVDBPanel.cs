@@ -60,7 +60,7 @@ namespace PriroNex
             }
 
             string result = string.Empty;
-            string numbers = Dispatcher.CheckAccess() ? DataText : Dispatcher.Invoke(() => DataText);
+            string numbers = DataText;
             string query = GetSQLString().Replace("@Numbers", (numbers ?? string.Empty).Trim());
             if (query != string.Empty && App.DatabaseView != null)
             {
