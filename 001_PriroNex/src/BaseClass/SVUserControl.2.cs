@@ -236,6 +236,8 @@ namespace PriroNex.BaseClass
                 BorderThickness = new Thickness(0.2);
                 IsHitTestVisible = true;
                 Reference = Name;
+                if (_treeViewItem != null) // the tree item shows the element's name (SetEvents ran before it had a Reference)
+                    _treeViewItem.Dispatcher.BeginInvoke((Action<SVTreeViewItem, string>)((item, name) => item.Name = name), _treeViewItem, Reference);
             }
             else
             {

@@ -22,8 +22,8 @@ namespace PriroNex.Class
         public DataElab.DataType DataType => Name.StartsWith("DatabaseCell") ? DataElab.DataType.DatabaseCell
             : Enum.TryParse(Name, out DataElab.DataType type) ? type : default;
 
-        /// <summary>The name shown in the Designer.</summary>
-        public string DataName => Enum.TryParse(Name, out DataElab.DataType type) ? DataElab.GetTypeDataControlString(type) : Name;
+        /// <summary>The name shown in the Designer (the name itself when it has no display text).</summary>
+        public string DataName => Enum.TryParse(Name, out DataElab.DataType type) && DataElab.GetTypeDataControlString(type) is { Length: > 0 } text ? text : Name;
 
         /// <summary>Place in the Designer's data list.</summary>
         public int Order => Enum.TryParse("Order" + Name, out DataElab.OrderDataType order) ? (int)order : int.MaxValue;

@@ -1652,7 +1652,6 @@ namespace PriroNex.Controls
                     {
                         control.Dispatcher.BeginInvoke((Action)(() =>
                         {
-                            control.Opacity = perc;
                         }));
                     }
                     SetOpacity(childItem, perc);

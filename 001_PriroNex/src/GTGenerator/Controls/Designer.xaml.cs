@@ -327,7 +327,7 @@ namespace PriroNex.Controls
                             cmbItem.Tag = MultiLang.ml.ml_string(256, "Type");
                             cmbItem.ValueChanged += cmbItem_ValueChanged;
                             cmbItem.CategoryKey = "01 - " + MultiLang.ml.ml_string(362, "Main");
-                            if (dI.DataType == DataElab.DataType.NotSet ||
+                            if (dI.DataType == DataElab.DataType.RankingCell ||
                                 dI.DataType == DataElab.DataType.RankingLapCell ||
                                 dI.DataType == DataElab.DataType.StartListCell ||
                                 dI.DataType == DataElab.DataType.RankingHeatCell ||
@@ -476,7 +476,7 @@ namespace PriroNex.Controls
                             cmbItem.Tag = MultiLang.ml.ml_string(256, "Type");
                             cmbItem.ValueChanged += cmbItem_ValueChanged;
                             cmbItem.CategoryKey = "01 - " + MultiLang.ml.ml_string(362, "Main");
-                            if (dI.DataType == DataElab.DataType.NotSet ||
+                            if (dI.DataType == DataElab.DataType.RankingCell ||
                                 dI.DataType == DataElab.DataType.RankingLapCell ||
                                 dI.DataType == DataElab.DataType.StartListCell ||
                                 dI.DataType == DataElab.DataType.RankingHeatCell ||

@@ -159,6 +159,9 @@ namespace PriroNex.BaseClass
                 float lineHeight = metrics.Descent - metrics.Ascent;
                 List<string> lines = mode == ResizeFontOnStringModeEnum.Wrap ? WrapLines(text, availableWidth) : new List<string> { text };
                 float y = (float)margin.Top + (availableHeight - lines.Count * lineHeight) / 2 - metrics.Ascent;
+                SKRect? digits = lines.Count == 1 ? MaxSizeDigitBounds() : null;
+                if (digits != null) // "Max size": the digits themselves, not the font's line, fill the height
+                    y = (float)margin.Top + (availableHeight - digits.Value.Height) / 2 - digits.Value.Top;
                 bool fixedCells = GlyphWidths.Count > 0 && lines.Count == 1;
                 foreach (string line in lines)
                 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -172,20 +171,21 @@ namespace PriroNex.BaseClass
             set { SetValue(TextMarginProperty, value); }
         }
 
-        /// <summary>The text margin as "Left, Top, Right, Bottom" (property grid).</summary>
+        /// <summary>The text margin as "Left;Top;Right;Bottom" in the current culture (property grid, tree page resize).</summary>
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
         public string MarginElement
         {
             get
             {
                 Thickness t = TextMargin;
-                return string.Join(", ", new[] { t.Left, t.Top, t.Right, t.Bottom }.Select(v => v.ToString(CultureInfo.InvariantCulture)));
+                return string.Join(";", new[] { t.Left, t.Top, t.Right, t.Bottom });
             }
             set
             {
                 try
                 {
-                    TextMargin = (Thickness)new ThicknessConverter().ConvertFromInvariantString(value.Replace(";", ","));
+                    double[] m = value.Split(';').Select(double.Parse).ToArray();
+                    TextMargin = new Thickness(m[0], m[1], m[2], m[3]);
                 }
                 catch (Exception)
                 {
@@ -664,8 +664,9 @@ namespace PriroNex.BaseClass
             return SKTypeface.FromFamilyName(name ?? Path.GetFileNameWithoutExtension(path));
         }
 
-        /// <summary>Font size from the element's height less the text margins; with ResizeFontOnString, "change font" shrinks
-        /// it to the width and "wrap" shrinks it until the wrapped lines fit the height.</summary>
+        /// <summary>Font size from the element's height less the text margins (with "Max size" of a timer or counter, the digits'
+        /// own height fills it); with ResizeFontOnString, "change font" shrinks it to the width and "wrap" shrinks it until the
+        /// wrapped lines fit the height.</summary>
         protected internal void CalculateFontSize()
         {
             if (skFont.Typeface == null || _loadedFontUri != FontUri)
@@ -678,7 +679,8 @@ namespace PriroNex.BaseClass
             skFont.Size = 100;
             SKFontMetrics metrics = skFont.Metrics;
             float lineHeight = metrics.Descent - metrics.Ascent;
-            float size = lineHeight > 0 ? (float)(height * 100 / lineHeight) : (float)height;
+            float fillHeight = MaxSizeDigitBounds()?.Height ?? lineHeight;
+            float size = fillHeight > 0 ? (float)(height * 100 / fillHeight) : (float)height;
             string text = Text;
             if (ResizeFontOnString && !string.IsNullOrEmpty(text) && width > 0)
             {
@@ -697,6 +699,15 @@ namespace PriroNex.BaseClass
                 }
             }
             skFont.Size = Math.Max(1, size);
+        }
+
+        /// <summary>Bounds of the digits at the current font size when "Max size" of a timer or counter is on, else null.</summary>
+        internal SKRect? MaxSizeDigitBounds()
+        {
+            if (!(this is SVTimer timer && timer.MaxSize) && !(this is SVCounter counter && counter.MaxSize))
+                return null;
+            skFont.MeasureText("0123456789", out SKRect bounds);
+            return bounds;
         }
 
         internal double ElementWidth

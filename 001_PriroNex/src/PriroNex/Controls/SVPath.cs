@@ -518,6 +518,7 @@ namespace PriroNex
                 if (this.ClipToBounds == true)
                 {
                     this.ClipToBounds = false;
+                    this.Clip = null;
                     (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = 0;
                 }
 
@@ -561,6 +562,7 @@ namespace PriroNex
                 if (this.ClipToBounds == true)
                 {
                     this.ClipToBounds = false;
+                    this.Clip = null;
                     (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = 0;
                 }
 
@@ -574,6 +576,8 @@ namespace PriroNex
                 {
                     this.ClipToBounds = true;
                     (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = -((double)(this.Width * (maxPerc - actualPerc) / maxPerc));
+                    // the translate moves the element with its clip: the clip moves back so that the bar is revealed in its own place
+                    this.Clip = new RectangleGeometry(new Rect(this.Width * (maxPerc - actualPerc) / maxPerc, 0, this.Width, this.Height));
                 }
             }
         }

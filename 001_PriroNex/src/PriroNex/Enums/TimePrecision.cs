@@ -9,7 +9,7 @@ namespace PriroNex
         Decimals,
         Cents,
         Millliseconds,
-        Hour
+        Hour = Seconds
     }
 
     public enum TimeMode

@@ -568,7 +568,6 @@ namespace PriroNex
             PenaltyImp,
             PenaltyTMax,
             GapPreviousRun,
-            NotSet,
         }
 
         public static string GetTypeDataControlString(DataType typeDataControl)

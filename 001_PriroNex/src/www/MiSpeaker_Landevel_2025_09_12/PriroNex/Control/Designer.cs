@@ -317,6 +317,14 @@ namespace PriroNex.Controls
                     property.RefreshTime = intItem.Value;
                 }
             }
+            else if (objType == typeof(SVVideoProperty))
+            {
+                SVVideoProperty property = (SVVideoProperty)obj;
+                if (intItem.Tag == MultiLang.ml.ml_string(506, "Refresh Time"))
+                {
+                    property.RefreshTime = intItem.Value;
+                }
+            }
             else if (objType == typeof(SVPathProperty))
             {
                 SVPathProperty property = (SVPathProperty)obj;
