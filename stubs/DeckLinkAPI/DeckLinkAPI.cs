@@ -1,6 +1,6 @@
 // Stand-in for DeckLinkAPI (the Blackmagic DeckLink SDK COM interop, served by no registry). The card is
 // a device: this stand-in has one software card with the usual SD/HD display modes. Its output takes the
-// frames it is given (keeps the last one and counts them); the keyer keeps its state.
+// frames it is given; like a card without a keyer, it offers no IDeckLinkKeyer.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -64,7 +64,7 @@ namespace DeckLinkAPI
         public void Next(out IDeckLink deckLinkInstance) => deckLinkInstance = next < cards.Length ? cards[next++] : null;
     }
 
-    internal sealed class SoftwareDeckLink : IDeckLink, IDeckLinkOutput, IDeckLinkKeyer
+    internal sealed class SoftwareDeckLink : IDeckLink, IDeckLinkOutput
     {
         private static readonly DisplayMode[] modes =
         {
@@ -82,11 +82,6 @@ namespace DeckLinkAPI
             new DisplayMode("1080p60", _BMDDisplayMode.bmdModeHD1080p6000, 1920, 1080, 1000, 60000, _BMDFieldDominance.bmdProgressiveFrame)
         };
         private _BMDDisplayMode? enabledMode;
-        public bool KeyerEnabled { get; private set; }
-        public bool ExternalKey { get; private set; }
-        public byte KeyLevel { get; private set; }
-        public IDeckLinkVideoFrame LastFrame { get; private set; }
-        public long FramesDisplayed { get; private set; }
 
         public void GetDisplayModeIterator(out IDeckLinkDisplayModeIterator iterator) => iterator = new ModeIterator(modes);
 
@@ -106,13 +101,7 @@ namespace DeckLinkAPI
         {
             if (enabledMode == null)
                 throw new COMException("Video output not enabled", unchecked((int)0x80004005));
-            LastFrame = theFrame;
-            FramesDisplayed++;
         }
-
-        public void Enable(int isExternal) { KeyerEnabled = true; ExternalKey = isExternal != 0; }
-        public void SetLevel(byte level) => KeyLevel = level;
-        public void Disable() => KeyerEnabled = false;
     }
 
     internal sealed class DisplayMode : IDeckLinkDisplayMode

@@ -15,17 +15,15 @@ namespace LottieUWP
         private readonly Dictionary<string, SKImage> images = new Dictionary<string, SKImage>();
         private readonly Dictionary<string, (string text, bool isTime, int precision, int? resizeMode)> texts = new Dictionary<string, (string, bool, int, int?)>();
         private int frame;
-        private bool softwareRenderer = true;
 
         public RepeatMode RepeatMode { get; set; } = RepeatMode.Restart;
         public Dictionary<string, SKTypeface> SKTypefaceCache { get; set; }
         public Dictionary<string, SKTypeface> SKTypefaceCacheByName { get; set; }
         public GRContext Context { get; set; }
-        public bool IsSoftwareRenderer => softwareRenderer || Context == null;
 
+        /// <summary>The stand-in has one way of drawing, on the canvas that Draw is given: there is no renderer to choose.</summary>
         public void ForceSoftwareRenderer(bool force)
         {
-            softwareRenderer = force;
         }
 
         /// <summary>Frame of the first marker (the "in" part ends here), relative to the start frame.</summary>
@@ -44,7 +42,6 @@ namespace LottieUWP
 
         public int IntrinsicWidth => composition?.Width ?? 0;
         public int IntrinsicHeight => composition?.Height ?? 0;
-        public LottieComposition Composition => composition;
 
         public bool SetComposition(LottieComposition newComposition)
         {

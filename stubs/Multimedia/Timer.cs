@@ -17,8 +17,6 @@ namespace Multimedia
         /// <summary>Timer resolution in milliseconds (the wait granularity).</summary>
         public int Resolution { get; set; } = 1;
 
-        public bool IsRunning => _running;
-
         public event EventHandler<EventArgs> Tick;
 
         /// <summary>Starts the timer; periodic is true for a repeating timer, false for a one-shot.</summary>

@@ -2,7 +2,6 @@
 // is a device, so this grabber offers one synthetic device, "Test pattern", whose preview raises
 // OnFrameRefresh with colour-bar frames at 25 fps.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows;
 using System.Windows.Media;
@@ -12,7 +11,7 @@ namespace VidGrabNoForm
 {
     public enum TCurrentState { cs_Down, cs_Preview }
 
-    public enum TCameraControl { cc_Pan, cc_Tilt, cc_Roll, cc_Zoom, cc_Exposure, cc_Iris, cc_Focus }
+    public enum TCameraControl { cc_Focus }
 
     public enum TDialog { dlg_VideoDevice }
 }
@@ -29,7 +28,6 @@ namespace VidGrabNoForm.VideoGrabberWPF
     {
         private static readonly string[] devices = { "Test pattern" };
         private static readonly string[] sizes = { "640x480", "1280x720", "1920x1080" };
-        private readonly Dictionary<TCameraControl, int> cameraControls = new Dictionary<TCameraControl, int>();
         private Timer timer;
         private int frame, busy;
 
@@ -60,11 +58,8 @@ namespace VidGrabNoForm.VideoGrabberWPF
 
         public int CameraControlDefault(TCameraControl control) => 0;
 
-        public bool SetCameraControl(TCameraControl control, bool setAuto, bool setDefault, int value)
-        {
-            cameraControls[control] = setDefault ? CameraControlDefault(control) : value;
-            return true;
-        }
+        /// <summary>The test pattern has no lens: there is no camera control to set.</summary>
+        public bool SetCameraControl(TCameraControl control, bool setAuto, bool setDefault, int value) => false;
 
         public bool StartPreview()
         {

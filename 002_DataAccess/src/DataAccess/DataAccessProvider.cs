@@ -542,11 +542,12 @@ namespace DataAccess
                 i++;
                 if (columnDef.IsAutoValue == false)
                 {
+                    string separator = scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",";
                     insertBuilder.Append("@" + columnDef.ColumnName);
-                    insertBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
+                    insertBuilder.Append(separator);
 
                     queryBuilder.Append(columnDef.ColumnName ?? "");
-                    queryBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
+                    queryBuilder.Append(separator);
 
                     parameters.Add(CreateParameter("@" + columnDef.ColumnName, columnDef.DbType, objectType.GetProperty(columnDef.AssociatedPropertyName).GetValue(databaseObject)));
                 }
@@ -582,11 +583,12 @@ namespace DataAccess
                 i++;
                 if (columnDef.IsAutoValue == false)
                 {
+                    string separator = scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",";
                     insertBuilder.Append("@" + columnDef.ColumnName);
-                    insertBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
+                    insertBuilder.Append(separator);
 
                     queryBuilder.Append(columnDef.ColumnName ?? "");
-                    queryBuilder.Append(scheme.Columns.Skip(i).All(c => c.IsAutoValue) ? "" : ",");
+                    queryBuilder.Append(separator);
 
                     parameters.Add(CreateParameter("@" + columnDef.ColumnName, columnDef.DbType, objectType.GetProperty(columnDef.AssociatedPropertyName).GetValue(databaseObject)));
                 }
@@ -791,17 +793,21 @@ namespace DataAccess
             Type type = typeof(T);
             var results = new List<T>();
 
-            using (reader) while (reader.Read())
+            using (reader)
             {
-                var item = new T();
-                foreach (var column in dbTable.Columns)
+                while (reader.Read())
                 {
-                    var prop = type.GetProperty(column.AssociatedPropertyName); object value = reader[column.ColumnName];
-                    Type propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
-                    prop.SetValue(item, value == DBNull.Value ? null : propType.IsEnum ? Enum.ToObject(propType, value) : Convert.ChangeType(value, propType));
-                }
+                    var item = new T();
+                    foreach (var column in dbTable.Columns)
+                    {
+                        var prop = type.GetProperty(column.AssociatedPropertyName);
+                        object value = reader[column.ColumnName];
+                        Type propType = Nullable.GetUnderlyingType(prop.PropertyType) ?? prop.PropertyType;
+                        prop.SetValue(item, value == DBNull.Value ? null : propType.IsEnum ? Enum.ToObject(propType, value) : Convert.ChangeType(value, propType));
+                    }
 
-                results.Add(item);
+                    results.Add(item);
+                }
             }
 
             return results;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -112,8 +111,6 @@ namespace PriroNex.Controls
                         for (int j = 0; j < combo.Items.Count; j++)
                             if (Equals(combo.Items[j], data[i]) || combo.Items[j]?.ToString() == data[i]?.ToString()) { combo.SelectedIndex = j; break; }
                         break;
-                    case CheckBox check: check.IsChecked = data[i] as bool?; break;
-                    case DatePicker date: date.SelectedDate = data[i] as DateTime?; break;
                     case TextBox text: text.Text = data[i]?.ToString() ?? string.Empty; break;
                 }
             }
@@ -132,8 +129,6 @@ namespace PriroNex.Controls
                 {
                     Label label => label.Content,
                     ComboBox combo => combo.SelectedItem,
-                    CheckBox check => check.IsChecked,
-                    DatePicker date => date.SelectedDate,
                     TextBox text => text.Text,
                     _ => null
                 };
@@ -153,8 +148,6 @@ namespace PriroNex.Controls
                 ColumnType.Index => new Label { Padding = new Thickness(2) },
                 ColumnType.ComboBox => new ComboBox(),
                 ColumnType.MaskedTextBox => new MaskedTextBox(),
-                ColumnType.CheckBox => new CheckBox { VerticalAlignment = VerticalAlignment.Center },
-                ColumnType.DatePicker => new DatePicker(),
                 _ => new TextBox()
             };
             cell.Width = column.Width;

@@ -1,7 +1,8 @@
 namespace PriroNex
 {
     /// <summary>
-    /// Index of a built-in transition: the value of SVUserControl.TransitionIndex(Out) (0 = none / same like in).
+    /// Index of a built-in transition: the value of SVUserControl.TransitionIndex(Out) (0 = none / same like in) that pages
+    /// save. The numbers stay fixed: a new Lottie takes 1, the Designer offers eight directions for 11 and a file for 20.
     /// </summary>
     public enum SVTranslationStoryboardIndex
     {
@@ -9,22 +10,9 @@ namespace PriroNex
         VisibilityIndex,
         FadeIndex,
         SlideIndex,
-        SlideFadeIndex,
-        SlideSmoothIndex,
-        SlideBounceIndex,
-        SlideElasticIndex,
-        ZoomIndex,
-        ZoomFadeIndex,
-        StretchIndex,
+        StretchIndex = 10,
         GrowIndex,
         RotateIndex,
-        RotateZoomIndex,
-        FlipHorizontalIndex,
-        FlipVerticalIndex,
-        PopIndex,
-        GrowFadeIndex,
-        SlideZoomIndex,
-        StretchFadeIndex,
-        CustomIndex
+        CustomIndex = 20
     }
 }

@@ -11,6 +11,12 @@ namespace DataAccess
         SQLite = 3,
         Access = 4,
         OleDb = 5,
-        Undefined = Unknown, SqlServer = MSSql, SQLserver = MSSql, OleDB = SQLite, Excel = Access, MSAccess = Access, CSV = OleDb,
+        Undefined = Unknown,
+        SqlServer = MSSql,
+        SQLserver = MSSql,
+        OleDB = SQLite,
+        Excel = Access,
+        MSAccess = Access,
+        CSV = OleDb,
     }
 }
