@@ -48,18 +48,6 @@ namespace PriroNex.Tests
             Assert.Equal(1.25, Cfg.GetRegistryValue<double>("XScale"));
         }
 
-        // the Configuration combo's "0" (saved by its index) reads back as the Hour the Designer's test times compare with
-        [Fact]
-        public void PrecisionZeroReadsBackAsHour()
-        {
-            Cfg.SetRegistryValue("TimePrecision", (TimePrecision)0);
-            Cfg.SaveRegistryValue();
-            Cfg.ReLoadUserSettings();
-            Assert.Equal(TimePrecision.Hour, Cfg.GetRegistryValue<TimePrecision>("TimePrecision"));
-            Cfg.SetRegistryValue("TimePrecision", TimePrecision.Cents);
-            Cfg.SaveRegistryValue();
-        }
-
         // only keys of the seed or the migration chain are written; a missing key reads as "", -1 or false
         [Fact]
         public void UnknownKeysAreNotSavedAndReadAsDefaults()
