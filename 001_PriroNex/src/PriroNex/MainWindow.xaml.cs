@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
-using System.Windows.Threading;
 using MultiLang;
 using PriroNex.Class;
 
@@ -20,6 +19,7 @@ namespace PriroNex
         public MainWindow()
         {
             InitializeComponent();
+            mainGrid.Children.Remove(pages); // the pages enter the tree, and load, only behind the licence gate (OpenPages)
             Title += App.PriroNexInstance;
             configuration.NewPlayWindow += Configuration_NewPlayWindow;
             configuration.ChangePlayWindow += Configuration_NewPlayWindow;
@@ -69,14 +69,16 @@ namespace PriroNex
             designer.DemoMode = false;
             checkPassword.Visibility = Visibility.Collapsed;
             pages.Visibility = Visibility.Visible;
+            mainGrid.Children.Add(pages);
             if (App.IsForCreateTemplate)
-                Dispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action(StartTemplate));
+                configuration.Loaded += StartTemplate;
         }
 
-        // once the Config page has filled its output settings (its Loaded) and the shown pages are laid out;
-        // through the Start button, so that the page knows its output is running
-        private void StartTemplate()
+        // once the Config page has filled its output settings (its Loaded); through the Start button, so that the page
+        // knows its output is running
+        private void StartTemplate(object sender, RoutedEventArgs e)
         {
+            configuration.Loaded -= StartTemplate;
             configuration.buttonStart.RaiseEvent(new RoutedEventArgs(System.Windows.Controls.Button.ClickEvent, configuration.buttonStart));
         }
 
@@ -207,8 +209,11 @@ namespace PriroNex
             App.Closing = true;
             configuration.Stop(true);
             configuration.SaveSettings();
-            connection.SaveSettings();
-            controls.SaveSettings();
+            if (pages.IsLoaded) // closed at the licence gate, the pages never read their settings: they save none
+            {
+                connection.SaveSettings();
+                controls.SaveSettings();
+            }
             PriroNexConfig.Instance.SaveRegistryValue();
             configuration.Configuration_Closed(this, e);
             connection.Connection_Closed(this, e);

@@ -260,7 +260,6 @@ namespace PriroNex.Controls
             while (WaitHandle.WaitAny(shutDown) != 0) ;
 
             deck.StopAcquisition();
-            closeThread.Reset();
             deck = null;
         }
 
@@ -271,7 +270,6 @@ namespace PriroNex.Controls
 			var shutDown = new[] { closeThread };
 			while (WaitHandle.WaitAny(shutDown) != 0) ;
 			Thread.Sleep(100);
-			closeThread.Reset();
         }
 
 		public void SaveSettings()
@@ -716,6 +714,7 @@ namespace PriroNex.Controls
 			    foreach (var thread in deckLinkThreads)
 			        thread.Join();
 			    deckLinkThreads.Clear();
+			    closeThread.Reset(); // once every spooler has ended, so that none misses the signal
 		        deckLinkThread = null;
             }
 

@@ -73,7 +73,7 @@ namespace PriroNex
         /// <summary>A webcam frame (JPEG) shown behind the elements, on this window's thread; null (SetWebcamOff) clears it.</summary>
         private void PlayWindow_WebcamImageReceived(object sender, EventArgsWebcamImageReceived e)
         {
-            if (e == null)
+            if (e == null || App.videoGrabber.CurrentState != VidGrabNoForm.TCurrentState.cs_Preview) // a frame posted after the stop
             {
                 PlayCanvas.Background = null;
                 return;
