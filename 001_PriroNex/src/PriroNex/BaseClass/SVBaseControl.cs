@@ -332,6 +332,7 @@ namespace PriroNex.BaseClass
             if (Content is IVirtualPanel objects && Content is Panel panel && objects.Count == 0)
                 foreach (FrameworkElement child in panel.Children)
                     objects.VirtualChildren.Add(child);
+            _Objects ??= Content as IVirtualPanel; // the tree page lists a loaded or played panel's children through GetObjects
             base.OnInitialized(e);
         }
 
