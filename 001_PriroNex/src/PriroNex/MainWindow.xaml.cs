@@ -209,7 +209,7 @@ namespace PriroNex
             App.Closing = true;
             configuration.Stop(true);
             configuration.SaveSettings();
-            if (pages.IsLoaded) // closed at the licence gate, the pages never read their settings: they save none
+            if (pages.Visibility == Visibility.Visible) // closed at the licence gate, the pages never read their settings: they save none
             {
                 connection.SaveSettings();
                 controls.SaveSettings();
