@@ -42,7 +42,7 @@ namespace PriroNex
         /// <summary>Fills the element core's state (transitions, fonts) at start.</summary>
         internal static void InitCoreState()
         {
-            // TransitionIndex(Out) n plays the item whose Index is n; the Designer lists them by Order after "None" / "Same like In"
+            // TransitionIndex(Out) n plays item n - 1; the Designer lists them by Order after "None" / "Same like In"
             TransitionNameList.Add(MultiLang.ml.ml_string(422, "None"));
             TransitionNameOutList.Add(MultiLang.ml.ml_string(629, "Same like In"));
             string[] names = Enum.GetNames(typeof(SVTranslationStoryboardOrder));
@@ -57,43 +57,46 @@ namespace PriroNex
         }
 
         /// <summary>
-        /// A built-in transition, one for each kind of animation that SetStoryboardProperties times and points by IDString: opacity,
-        /// position ("Direction"), the render transform (SVBaseControl.AddRenderTransform: [0] scale "ScaleX"/"ScaleY", [2] rotate
-        /// "Rotation", [3] translate "TranslateX"/"TranslateY"), and the Visibility key frame.
+        /// A built-in transition: SVDoubleAnimations of opacity, position and the render transform (SVBaseControl.AddRenderTransform:
+        /// [0] scale, [2] rotate, [3] translate) that SetStoryboardProperties times and points by IDString, and the Visibility key frame.
         /// </summary>
-        private static SVTranslationStoryboard CreateTransition(int order, string name, bool isIn)
+        private static SVTranslationStoryboard CreateTransition(int index, string name, bool isIn)
         {
             SVTranslationStoryboard transition = new SVTranslationStoryboard
             {
-                Caption = name,
-                Order = (SVTranslationStoryboardOrder)order,
+                Caption = System.Text.RegularExpressions.Regex.Replace(name, "(?<=.)([A-Z])", " $1"),
+                Order = (SVTranslationStoryboardOrder)index,
                 InOut = isIn ? SVTranslationStoryboardInOut.In : SVTranslationStoryboardInOut.Out,
-                Index = Enum.Parse<SVTranslationStoryboardIndex>(name + "Index")
+                Index = (SVTranslationStoryboardIndex)index
             };
             if (transition.Index != SVTranslationStoryboardIndex.CustomIndex) // a custom transition is read from its XAML file
             {
+                EasingFunctionBase ease = name.Contains("Smooth") ? new CubicEase() : name.Contains("Bounce") ? new BounceEase()
+                    : name.Contains("Elastic") ? new ElasticEase() : name == "Pop" ? new BackEase() : (EasingFunctionBase)null;
+                if (ease != null)
+                    ease.EasingMode = isIn ? EasingMode.EaseOut : EasingMode.EaseIn;
                 void Add(string id, DependencyProperty property, int transform)
                 {
-                    SVDoubleAnimation animation = new SVDoubleAnimation { IDString = id, From = isIn ? 0 : 1, To = isIn ? 1 : 0 };
+                    SVDoubleAnimation animation = new SVDoubleAnimation { IDString = id, From = isIn ? 0 : 1, To = isIn ? 1 : 0, EasingFunction = ease };
                     Storyboard.SetTargetProperty(animation, transform < 0 ? new PropertyPath("(0)", property)
                         : new PropertyPath("(0).(1)[" + transform + "].(2)", UIElement.RenderTransformProperty, TransformGroup.ChildrenProperty, property));
                     transition.Children.Add(animation);
                 }
-                if (transition.Index == SVTranslationStoryboardIndex.FadeIndex)
+                bool zoom = name.StartsWith("Zoom") || name.EndsWith("Zoom") || name == "Pop", grow = name.StartsWith("Grow"), stretch = name.StartsWith("Stretch");
+                if (name.Contains("Fade"))
                     Add("", UIElement.OpacityProperty, -1);
-                if (transition.Index == SVTranslationStoryboardIndex.SlideIndex)
+                if (name.StartsWith("Slide"))
                     Add("Direction", Canvas.LeftProperty, -1);
-                if (transition.Index == SVTranslationStoryboardIndex.StretchIndex || transition.Index == SVTranslationStoryboardIndex.GrowIndex)
-                {
-                    Add("ScaleX", ScaleTransform.ScaleXProperty, 0);
-                    Add("ScaleY", ScaleTransform.ScaleYProperty, 0);
-                }
-                if (transition.Index == SVTranslationStoryboardIndex.GrowIndex)
+                if (zoom || grow || stretch || name == "FlipHorizontal")
+                    Add(grow || stretch ? "ScaleX" : "", ScaleTransform.ScaleXProperty, 0);
+                if (zoom || grow || stretch || name == "FlipVertical")
+                    Add(grow || stretch ? "ScaleY" : "", ScaleTransform.ScaleYProperty, 0);
+                if (grow)
                 {
                     Add("TranslateX", TranslateTransform.XProperty, 3);
                     Add("TranslateY", TranslateTransform.YProperty, 3);
                 }
-                if (transition.Index == SVTranslationStoryboardIndex.RotateIndex)
+                if (name.StartsWith("Rotate"))
                     Add("Rotation", RotateTransform.AngleProperty, 2);
                 ObjectAnimationUsingKeyFrames visibility = new ObjectAnimationUsingKeyFrames();
                 visibility.KeyFrames.Add(new DiscreteObjectKeyFrame(isIn ? Visibility.Visible : Visibility.Hidden, KeyTime.FromTimeSpan(TimeSpan.Zero)));

@@ -243,7 +243,7 @@ namespace PriroNex.BaseClass
             }
             else
             {
-                SVTranslationStoryboard st = App.ListSVTranslationInStoryboard.Find(x => (int)x.Index == transitionIndexIn);
+                SVTranslationStoryboard st = App.ListSVTranslationInStoryboard[transitionIndexIn - 1];
                 this.TransitionName = st.Caption;
                 if (st.Index != SVTranslationStoryboardIndex.CustomIndex)
                 {
@@ -325,8 +325,8 @@ namespace PriroNex.BaseClass
                     }
                     else
                     {
-                        SVTranslationStoryboard st2 = App.ListSVTranslationOutStoryboard.Find(x => (int)x.Index == transitionIndexIn);
-                        if (App.ListSVTranslationInStoryboard.Find(x => (int)x.Index == transitionIndexIn).Index != SVTranslationStoryboardIndex.CustomIndex)
+                        SVTranslationStoryboard st2 = App.ListSVTranslationOutStoryboard[transitionIndexIn - 1];
+                        if (App.ListSVTranslationInStoryboard[transitionIndexIn - 1].Index != SVTranslationStoryboardIndex.CustomIndex)
                         {
                             this.hideStoyboard = st2.Clone();
                         }
@@ -401,8 +401,8 @@ namespace PriroNex.BaseClass
                 }
                 else
                 {
-                    SVTranslationStoryboard st2 = App.ListSVTranslationOutStoryboard.Find(x => (int)x.Index == transitionIndexOut);
-                    this.TransitionNameOut = App.ListSVTranslationInStoryboard.Find(x => (int)x.Index == transitionIndexOut).Caption;
+                    SVTranslationStoryboard st2 = App.ListSVTranslationOutStoryboard[transitionIndexOut - 1];
+                    this.TransitionNameOut = App.ListSVTranslationInStoryboard[transitionIndexOut - 1].Caption;
                     if (st2.Index != SVTranslationStoryboardIndex.CustomIndex && (st2.Index != default(SVTranslationStoryboardIndex) || showStoyboard.Index != SVTranslationStoryboardIndex.CustomIndex))
                     {
                         if (this.showStoyboard == null)

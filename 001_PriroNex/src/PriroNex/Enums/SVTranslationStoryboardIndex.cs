@@ -1,8 +1,7 @@
 namespace PriroNex
 {
     /// <summary>
-    /// Index of a built-in transition: the value of SVUserControl.TransitionIndex(Out) (0 = none / same like in) that pages
-    /// save. The numbers stay fixed: a new Lottie takes 1, the Designer offers eight directions for 11 and a file for 20.
+    /// Index of a built-in transition: the value of SVUserControl.TransitionIndex(Out) (0 = none / same like in).
     /// </summary>
     public enum SVTranslationStoryboardIndex
     {
@@ -10,9 +9,22 @@ namespace PriroNex
         VisibilityIndex,
         FadeIndex,
         SlideIndex,
-        StretchIndex = 10,
+        SlideFadeIndex,
+        SlideSmoothIndex,
+        SlideBounceIndex,
+        SlideElasticIndex,
+        ZoomIndex,
+        ZoomFadeIndex,
+        StretchIndex,
         GrowIndex,
         RotateIndex,
-        CustomIndex = 20
+        RotateZoomIndex,
+        FlipHorizontalIndex,
+        FlipVerticalIndex,
+        PopIndex,
+        GrowFadeIndex,
+        SlideZoomIndex,
+        StretchFadeIndex,
+        CustomIndex
     }
 }

@@ -9,9 +9,22 @@ namespace PriroNex
         Visibility,
         Fade,
         Slide,
+        SlideFade,
+        SlideSmooth,
+        SlideBounce,
+        SlideElastic,
+        Zoom,
+        ZoomFade,
         Stretch,
         Grow,
         Rotate,
+        RotateZoom,
+        FlipHorizontal,
+        FlipVertical,
+        Pop,
+        GrowFade,
+        SlideZoom,
+        StretchFade,
         Custom
     }
 }
