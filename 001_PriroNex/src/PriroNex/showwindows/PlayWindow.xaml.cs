@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
+using PriroNex.BaseClass;
 using PriroNex.Class;
 
 namespace PriroNex
@@ -161,16 +162,31 @@ namespace PriroNex
             if (xCanvas == null || width <= 0 || height <= 0)
                 return null;
             double rate = FieldRendering ? fps * 2 : fps;
+            UpdateSprites(xCanvas.Children);
             byte[] frame = RenderCanvas(width, height);
             AdvanceClocks(rate);
             if (FieldRendering)
             {
+                UpdateSprites(xCanvas.Children);
                 byte[] secondField = RenderCanvas(width, height);
                 AdvanceClocks(rate);
                 for (int y = 1; y < height; y += 2)
                     Buffer.BlockCopy(secondField, y * width * 4, frame, y * width * 4, width * 4);
             }
             return frame;
+        }
+
+        /// <summary>Steps the frame folders and Lottie animations of these elements and their children to the frame time (no timer drives them on this output).</summary>
+        private static void UpdateSprites(System.Collections.IList elements)
+        {
+            for (int i = 0; i < elements.Count; i++)
+            {
+                if (elements[i] is SVUserControl control)
+                {
+                    control.UpdateSprite();
+                    UpdateSprites(control.Objects.VirtualChildren);
+                }
+            }
         }
 
         private byte[] RenderCanvas(int width, int height)
