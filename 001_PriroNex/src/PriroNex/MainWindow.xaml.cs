@@ -71,7 +71,10 @@ namespace PriroNex
             pages.Visibility = Visibility.Visible;
             mainGrid.Children.Add(pages);
             if (App.IsForCreateTemplate)
+            {
+                controls.ShowOnlyPreview();
                 configuration.Loaded += StartTemplate;
+            }
         }
 
         // once the Config page has filled its output settings (its Loaded); through the Start button, so that the page

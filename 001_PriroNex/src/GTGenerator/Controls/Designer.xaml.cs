@@ -1053,7 +1053,7 @@ namespace PriroNex.Controls
                         fileItem.Tag = MultiLang.ml.ml_string(523, "Video");
                         fileItem.ValueChanged += strItem_ValueChanged;
                         fileItem.CategoryKey = "01 - " + MultiLang.ml.ml_string(362, "Main");
-                        localItems.Add(intItem = new(MultiLang.ml.ml_string(549, "Refresh Time[s]"), p.RefreshTime));
+                        localItems.Add(intItem = new(MultiLang.ml.ml_string(716, "Refresh Time[ms]"), p.RefreshTime));
                         intItem.ValueChanged += intItem_ValueChanged;
                         intItem.Tag = MultiLang.ml.ml_string(506, "Refresh Time");
                         intItem.CategoryKey = "01 - " + MultiLang.ml.ml_string(362, "Main");

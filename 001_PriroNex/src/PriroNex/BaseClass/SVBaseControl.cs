@@ -513,6 +513,7 @@ namespace PriroNex.BaseClass
             catch (Exception)
             {
             }
+            clone.Title = Title;
             clone._isPlayWindow = _isPlayWindow;
             clone.AddRenderTransform();
             return clone;
