@@ -273,7 +273,7 @@ namespace PriroNex
             }
             else
             {
-                if (text != string.Empty && text != " " && (DataElab.Name == "TextFileCell" || DataElab.Name.StartsWith("DatabaseCell")))
+                if (text != string.Empty && text != " " && DataElab != null && (DataElab.Name == "TextFileCell" || DataElab.Name.StartsWith("DatabaseCell")))
                 {
                     List<string> textData = new List<string>();
                     
@@ -350,7 +350,7 @@ namespace PriroNex
                         _isEmpty = true;
                     }
                 }
-                else if (text != string.Empty && text != " " && (DataElab.Name == "RankingCell" || DataElab.Name == "RankingLapCell" || DataElab.Name == "StartListCell" ||
+                else if (text != string.Empty && text != " " && DataElab != null && (DataElab.Name == "RankingCell" || DataElab.Name == "RankingLapCell" || DataElab.Name == "StartListCell" ||
 					DataElab.Name == "RankingHeatCell" || DataElab.Name == "RankingLapHeatCell" || DataElab.Name == "StartListHeatCell"))
                 {
                     List<string> textData = new List<string>();
@@ -564,7 +564,7 @@ namespace PriroNex
                 }
             }
 
-            if (DataElab.Name.Contains("Gap") && !_isEmpty)
+            if (DataElab != null && DataElab.Name.Contains("Gap") && !_isEmpty)
             {
                 if (backgroundBest != null || backgroundBestElement != null)
                 {
