@@ -254,7 +254,7 @@ namespace PriroNex.BaseClass
 
                                         maximumInFrameIndex = (int)lottieAnimation.MaxFrame + 1;
 
-                                        Application.Current.Resources[lottieFileSourceString] = System.Text.Encoding.ASCII.GetString(buffer.ToArray());
+                                        Application.Current.Resources[lottieFileSourceString] = new StreamReader(new MemoryStream(buffer.ToArray()), System.Text.Encoding.UTF8).ReadToEnd();
                                     }
                                     fileStream.Close();
                                 }
@@ -281,7 +281,7 @@ namespace PriroNex.BaseClass
 
                                         lottieVisualization.RepeatMode = RepeatMode.Restart;
 
-                                        Application.Current.Resources[lottieFileSourceString] = System.Text.Encoding.ASCII.GetString(buffer.ToArray());
+                                        Application.Current.Resources[lottieFileSourceString] = new StreamReader(new MemoryStream(buffer.ToArray()), System.Text.Encoding.UTF8).ReadToEnd();
                                     }
                                     fileStream.Close();
                                 }
