@@ -67,7 +67,17 @@ namespace PriroNex
 
         private void WaitConfirmCallback(object o)
         {
-            waitConfirm.Change(Timeout.Infinite, Timeout.Infinite);
+            var timer = waitConfirm;
+            if (disposed || timer == null)
+                return;
+            try
+            {
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
             lock (lckObj)
             {
                 if (DataText.Trim() != numbersToSet.Trim())
@@ -331,6 +341,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
             return false;
         }
 
@@ -393,9 +405,6 @@ namespace PriroNex
                     textBox = null;
                     refreshButton = null;
                 }));
-            lckObj = null;
-
-            response = null;
 
             if (property != null)
                 property.Dispose();
