@@ -58,7 +58,7 @@ namespace PriroNex.Class
         /// <returns>Returns the item if the item is found; otherwise, null.</returns>
         public static object ItemFromContainer(this TreeView treeView, SVTreeViewItem container)
         {
-            SVTreeViewItem item = (SVTreeViewItem)treeView.ItemContainerGenerator.ItemFromContainer(container);
+            SVTreeViewItem item = treeView.ItemContainerGenerator.ItemFromContainer(container) as SVTreeViewItem;
             if (item != null)
             {
                 return item;
@@ -82,7 +82,7 @@ namespace PriroNex.Class
                 {
                     return null;
                 }
-                SVTreeViewItem item = (SVTreeViewItem)parentContainer.ItemContainerGenerator.ItemFromContainer(container);
+                SVTreeViewItem item = parentContainer.ItemContainerGenerator.ItemFromContainer(container) as SVTreeViewItem;
                 if (item != null)
                 {
                     return item;
