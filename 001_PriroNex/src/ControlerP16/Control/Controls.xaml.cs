@@ -1872,28 +1872,38 @@ namespace PriroNex.Controls
                         SVUserControl control = treeViewItem.SVUserControl;
                         parentTreeViewItem.Items.RemoveAt(index);
                         parentTreeViewItem.Items.Insert(toIndex, treeViewItem);
+                        int steps = toIndex - index;
 
                         if (control != null)
                         {
                             control.Dispatcher.BeginInvoke((Action)(() =>
                             {
-                                if (control.SVParent is SVPanel)
+                                bool moveDown = steps > 0;
+                                for (int step = 0; step < Math.Abs(steps); step++)
                                 {
-                                    SVPanel panel = control.SVParent as SVPanel;
-                                    if (panel != null)
+                                    if (control.SVParent is SVPanel)
                                     {
-                                        if (panel.MoveDown(control))
+                                        SVPanel panel = control.SVParent as SVPanel;
+                                        if (panel != null)
                                         {
-                                            panel.MoveControlDownFromGrid(control);
-                                            return;
+                                            if (moveDown ? panel.MoveDown(control) : panel.MoveUp(control))
+                                            {
+                                                if (moveDown)
+                                                    panel.MoveControlDownFromGrid(control);
+                                                else
+                                                    panel.MoveControlUpFromGrid(control);
+                                            }
                                         }
                                     }
+                                    else
+                                        if (control.SVParent == null)
+                                        {
+                                            if (moveDown)
+                                                window.MoveDown(control);
+                                            else
+                                                window.MoveUp(control);
+                                        }
                                 }
-                                else
-                                    if (control.SVParent == null)
-                                    {
-                                        window.MoveDown(control);
-                                    }
                             }));
                         }
                     }
