@@ -13,6 +13,7 @@ namespace PriroNex
         public AsyncRenderingCanvas()
         {
             visual = new HostVisual();
+            AddVisualChild(visual);
 
             SizeChanged += AsyncRenderingCanvas_SizeChanged;
             Loaded += AsyncRenderingCanvas_Loaded;
@@ -115,7 +116,7 @@ namespace PriroNex
             isDrawing = true;
             try 
             {
-                await renderDispatcher.InvokeAsync(async () =>
+                await await renderDispatcher.InvokeAsync(async () =>
                 {
                     var dv = new DrawingVisual();
 
