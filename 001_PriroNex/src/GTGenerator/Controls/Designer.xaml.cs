@@ -508,7 +508,13 @@ namespace PriroNex.Controls
                                 {
                                     if (dI.DataType == DataElab.DataType.StartListCell || dI.DataType == DataElab.DataType.StartListHeatCell)
                                     {
-                                        localItems.Add(cmbItem = new(MultiLang.ml.ml_string(464, "MiSpeaker Data List Type"), listMiSpeakerDataListTypeList[(int)pd.MiSpeakerDataListType], listMiSpeakerDataListTypeString));
+                                        int miSpeakerDataListTypeValue = (int)pd.MiSpeakerDataListType;
+                                        if (miSpeakerDataListTypeValue == -1 || miSpeakerDataListTypeValue >= listMiSpeakerDataListTypeList.Count)
+                                        {
+                                            miSpeakerDataListTypeValue = 0;
+                                        }
+
+                                        localItems.Add(cmbItem = new(MultiLang.ml.ml_string(464, "MiSpeaker Data List Type"), listMiSpeakerDataListTypeList[miSpeakerDataListTypeValue], listMiSpeakerDataListTypeString));
                                         cmbItem.Tag = MultiLang.ml.ml_string(464, "MiSpeaker Data List Type");
                                         cmbItem.ValueChanged += cmbItem_ValueChanged;
                                         cmbItem.CategoryKey = "01 - " + MultiLang.ml.ml_string(362, "Main");
@@ -1174,7 +1180,7 @@ namespace PriroNex.Controls
 
                         var view = CollectionViewSource.GetDefaultView(items);
                         view.GroupDescriptions.Clear();
-                        view.GroupDescriptions.Add(new PropertyGroupDescription(MultiLang.ml.ml_string(708, "CategoryKey"), new PropertyCategoryConverter()));
+                        view.GroupDescriptions.Add(new PropertyGroupDescription("CategoryKey", new PropertyCategoryConverter()));
                         propertyGrid.IsExpandedInCategoryGroup = true;
                         if (localItems.Count == 0)
                         {
@@ -1451,7 +1457,7 @@ namespace PriroNex.Controls
             else if (t == typeof(SVImageProperty))
             {
                 SVImageProperty imageProp = Prop as SVImageProperty;
-                if (((string)imgItem.Tag == ml.ml_string(209, "Image")) || (((string)imgItem.Tag != ml.ml_string(638, "Opacity mask")) && imgItem.Changed))
+                if (((string)imgItem.Tag == ml.ml_string(209, "Image")) || (((string)imgItem.Tag != ml.ml_string(638, "Opacity mask")) && ((string)imgItem.Tag != ml.ml_string(210, "Background image")) && imgItem.Changed))
                     imageProp.FileName = imgItem.FileName;
             } 
         }
