@@ -203,6 +203,7 @@ namespace PriroNex
                     catch (SocketException ex)
                     {
                         if (OnError != null) OnError.Invoke(ex.Message, clientSocket, ex.ErrorCode);
+                        AcceptNext();
                     }
 
                 }
@@ -211,7 +212,28 @@ namespace PriroNex
             {
                 if (OnError != null) OnError.Invoke(ob.Message, null, 0);
             }
+            catch (SocketException se)
+            {
+                if (OnError != null) OnError.Invoke(se.Message, null, se.ErrorCode);
+                AcceptNext();
+            }
 
+        }
+
+        private void AcceptNext()
+        {
+            try
+            {
+                if (mListening) mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
+            }
+            catch (ObjectDisposedException ob)
+            {
+                if (OnError != null) OnError.Invoke(ob.Message, null, 0);
+            }
+            catch (SocketException se)
+            {
+                if (OnError != null) OnError.Invoke(se.Message, mainSocket, se.ErrorCode);
+            }
         }
 
 
@@ -257,6 +279,8 @@ namespace PriroNex
                     return;
                 }
 
+                lock (lockObject)
+                {
                 mBytesReceived = new byte[iRx];
 
                 char[] charbuff = new char[encoding.GetCharCount(theSockId.dataBuffer, 0, iRx)];
@@ -281,6 +305,7 @@ namespace PriroNex
                 ReceiveDataInternet(theSockId.m_currentSocket, mTextReceived);
 
                 if (OnRead != null) OnRead.Invoke(theSockId.m_currentSocket);
+                }
 
                 WaitForData(theSockId.m_currentSocket);
             }
