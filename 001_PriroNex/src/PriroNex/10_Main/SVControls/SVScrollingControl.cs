@@ -275,7 +275,7 @@ namespace PriroNex
         {
             if (IsScrollingStarted && !IsScrollingPaused && tickerStoryboard != null)
             {
-                tickerStoryboard.Pause();
+                tickerStoryboard.Pause(this);
                 IsScrollingPaused = true;
             }
         }
@@ -286,7 +286,7 @@ namespace PriroNex
         {
             if (IsScrollingPaused && tickerStoryboard != null)
             {
-                tickerStoryboard.Resume();
+                tickerStoryboard.Resume(this);
                 IsScrollingPaused = false;
             }
         }
@@ -677,6 +677,7 @@ namespace PriroNex
                     return true;
                 }
             }
+            else return true;
             return false;
         }
 
@@ -706,7 +707,7 @@ namespace PriroNex
             clockGroup = null;
             if (!App.Closing && tickerStoryboard != null)
             {
-                tickerStoryboard.Stop();
+                tickerStoryboard.Stop(this);
                 foreach (var timeline in tickerStoryboard.Children)
                 {
                     Storyboard.SetTarget(timeline, null);
