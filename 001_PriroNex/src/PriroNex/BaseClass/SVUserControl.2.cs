@@ -287,7 +287,7 @@ namespace PriroNex.BaseClass
                                             if (obj is SVTranslationStoryboard)
                                             {
                                                 this.showStoyboard = obj as SVTranslationStoryboard;
-                                                Application.Current.Resources[customTransitionIn] = Encoding.ASCII.GetString(memory.ToArray());
+                                                Application.Current.Resources[customTransitionIn] = new StreamReader(new MemoryStream(memory.ToArray()), Encoding.UTF8, true).ReadToEnd();
                                             }
                                         }
                                         stream.Close();
@@ -368,7 +368,7 @@ namespace PriroNex.BaseClass
                                                     if (obj is SVTranslationStoryboard)
                                                     {
                                                         this.hideStoyboard = obj as SVTranslationStoryboard;
-                                                        Application.Current.Resources[customTransitionOut] = Encoding.ASCII.GetString(memory.ToArray());
+                                                        Application.Current.Resources[customTransitionOut] = new StreamReader(new MemoryStream(memory.ToArray()), Encoding.UTF8, true).ReadToEnd();
                                                     }
                                                 }
                                                 stream.Close();
@@ -452,7 +452,7 @@ namespace PriroNex.BaseClass
                                                 if (obj is SVTranslationStoryboard)
                                                 {
                                                     this.hideStoyboard = obj as SVTranslationStoryboard;
-                                                    Application.Current.Resources[customTransitionOut] = Encoding.ASCII.GetString(memory.ToArray());
+                                                    Application.Current.Resources[customTransitionOut] = new StreamReader(new MemoryStream(memory.ToArray()), Encoding.UTF8, true).ReadToEnd();
                                                 }
                                             }
                                             stream.Close();
