@@ -55,7 +55,7 @@ namespace PriroNex.BaseClass
                 StartBackgroundStoryboardEndTransition = false;
                 StartBackgroundStoryboardEndTransition = true;
                 if (glyphShowDelayed)
-                    timerShowGlyph = (int)inStoryboardTransition.Duration.TimeSpan.TotalMilliseconds / 10;
+                    timerShowGlyph = inStoryboardTransition != null ? (int)inStoryboardTransition.Duration.TimeSpan.TotalMilliseconds / 10 : 1;
                 inTransition = TransitionIndex != 0;
 
                 inFrameIndex = activeFrameIndex = outFrameIndex = null;
