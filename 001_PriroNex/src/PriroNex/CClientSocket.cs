@@ -237,7 +237,10 @@ namespace PriroNex
 
                 if (mainSocket.Connected)
                 {
-                    this.OnConnect(this.mainSocket);
+                    WaitForData(mainSocket);
+
+                    if (this.OnConnect != null)
+                        this.OnConnect(this.mainSocket);
                     return true;
                 }
                 else
@@ -294,7 +297,7 @@ namespace PriroNex
                     return false;
                 }
 
-                return true;
+                return mainSocket.Connected;
             }
             catch (ArgumentException are)
             {
@@ -437,8 +440,7 @@ namespace PriroNex
              */
             try
             {
-                mainSocket.Shutdown(SocketShutdown.Both);
-                mainSocket.Disconnect(false);
+                mainSocket.EndDisconnect(asyn);
                 mainSocket.Close();
                 mainSocket.Dispose();
                 mainSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
@@ -502,6 +504,12 @@ namespace PriroNex
                 if (BytesReceived < 1)
                 {
                     mainSocket.Close();
+                    mainSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                    mainSocket.NoDelay = true;
+                    mainSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true);
+                    mainSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true);
+                    mainSocket.DontFragment = true;
+                    mainSocket.SendTimeout = 1000;
                     if (!mainSocket.Connected)
                     {
                         if (this.OnDisconnect != null)
@@ -510,7 +518,7 @@ namespace PriroNex
                 }
                 else
                 {
-                    mBytesReceived = dataBuffer;
+                    mBytesReceived = dataBuffer.Take(BytesReceived).ToArray();
 
                     char[]? chars = new char[BytesReceived];
                     encoding.GetChars(dataBuffer, 0, BytesReceived, chars, 0);
@@ -584,7 +592,7 @@ namespace PriroNex
 
                 foreach(var selmessage in messages)
                 {
-                    if (data.StartsWith("\u0014", StringComparison.Ordinal) && selmessage.Length == 31)
+                    if (selmessage.StartsWith("\u0014", StringComparison.Ordinal) && selmessage.Length == 31)
                     {
                         dataElab.ElabDataReiPro(selmessage);
                         continue;
