@@ -1226,7 +1226,7 @@ public partial class CommandButtons : UserControl
                     {
                         int start = 0;
                         buttonsPanel.Children.Remove(selectedNewLine);
-                        if (!(buttonsPanel.Children[start] is SVCommandButton))
+                        if (start < buttonsPanel.Children.Count && !(buttonsPanel.Children[start] is SVCommandButton))
                         {
                             //control before is a separator, move to the begining
                             while (start < (buttonsPanel.Children.Count) && !(buttonsPanel.Children[start] is SVCommandButton))
