@@ -876,6 +876,8 @@ namespace PriroNex.Controls
 
 		protected void ml_UpdateControls2()
 		{
+			var wasInitForm = initForm;
+			initForm = true;
 			var currentIndex = comboBoxOutputType.SelectedIndex;
 			comboBoxOutputType.Items.Clear();
 			comboBoxOutputType.Items.Add(MultiLang.ml.ml_string(146, "Emulator"));
@@ -891,6 +893,7 @@ namespace PriroNex.Controls
 			comboBoxBackendType.Items.Add("Vulkan (Beta)");
 
 			comboBoxBackendType.SelectedIndex = currentIndex;
+			initForm = wasInitForm;
 
 		}
 
