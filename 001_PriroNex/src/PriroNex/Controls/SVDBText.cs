@@ -288,10 +288,21 @@ namespace PriroNex
                                         Background = nationFlagImage;
                                     });
                                 }
+                                else
+                                {
+                                    DataText = " ";
+                                    nationFlagImage = null;
+
+                                    Dispatcher.BeginInvoke(() =>
+                                    {
+                                        Background = nationFlagImage;
+                                    });
+                                }
                             }
                             else
                             {
                                 DataText = " ";
+                                nationFlagImage = null;
 
                                 Dispatcher.BeginInvoke(() =>
                                 {
