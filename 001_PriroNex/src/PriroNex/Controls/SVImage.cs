@@ -267,7 +267,7 @@ namespace PriroNex
             CheckFile();
         }
 
-        private bool CheckFileHasCopied(string filePath)
+        private bool CheckFileHasCopied(string filePath, int attempt = 0)
         {
             try
             {
@@ -283,7 +283,7 @@ namespace PriroNex
             catch (Exception ex)
             {
                 System.Threading.Thread.Sleep(100);
-                return CheckFileHasCopied(filePath);
+                return attempt < 50 && CheckFileHasCopied(filePath, attempt + 1);
             }
         }
 
