@@ -145,9 +145,24 @@ namespace PriroNex
 
         void WaitConfirmCallback(object o)
         {
-            waitConfirm.Change(Timeout.Infinite, Timeout.Infinite);
-            textBox.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            var timer = waitConfirm;
+            if (timer == null)
+                return;
+            try
             {
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
+            var tb = textBox;
+            if (tb == null)
+                return;
+            tb.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
+            {
+                if (disposed || textBox == null)
+                    return;
                 if (this.DataText != textBox.Text)
                     this.DataText = textBox.Text;
             }));
@@ -636,7 +651,11 @@ namespace PriroNex
         private void OnChanged(object source, FileSystemEventArgs e)
         {
             Thread.Sleep(200);
-            CheckFile();
+            this.Dispatcher.BeginInvoke(new Action(() =>
+            {
+                if (!disposed)
+                    CheckFile();
+            }));
         }
 
         public void CheckFile()
