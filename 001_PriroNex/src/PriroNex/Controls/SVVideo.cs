@@ -36,6 +36,7 @@ namespace PriroNex
         private Button startButton;
         private Button stopButton;
         private SVVideoProperty property;
+        private SKImage lastFrame;
 
         public SVVideo()
         {
@@ -163,6 +164,7 @@ namespace PriroNex
             else
             {
                 ShowFrame();
+                player.Stop();
                 playing = false;
                 frameTimer.Stop();
             }
@@ -188,7 +190,14 @@ namespace PriroNex
             }
             RenderTargetBitmap frame = new RenderTargetBitmap(width, height, 96, 96, PixelFormats.Pbgra32);
             frame.Render(visual);
-            defaultBackground = Background = SKImage.FromBitmap(frame.ToSKBitmap());
+            SKImage previousFrame = lastFrame;
+            using (SKBitmap bitmap = frame.ToSKBitmap())
+            {
+                lastFrame = SKImage.FromBitmap(bitmap);
+            }
+            defaultBackground = Background = lastFrame;
+            if (previousFrame != null)
+                previousFrame.Dispose();
         }
         #endregion
 
