@@ -174,6 +174,10 @@ namespace PriroNex
                         return true;
                 }
             }
+            else
+            {
+                return true;
+            }
 
             return false;
         }
