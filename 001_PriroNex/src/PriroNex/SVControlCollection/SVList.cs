@@ -303,6 +303,7 @@ namespace PriroNex
                         oldString = savetext;
                         text = text.Replace(SEPARATOR_CHAR, "\n");
 
+                        datas.Clear();
                         datas.InsertRange(0, text.Split(new char[] { '\n', '\t' }));
                         List<string> data = new List<string>(text.Split(new char[] { '\n' }));
                         if ((data.Count > firstLine) && (FromRow > 1))
