@@ -405,6 +405,10 @@ namespace PriroNex
                 inPanel3d = true;
 
             }
+            else if (o == null)
+            {
+                inPanel3d = false;
+            }
             else
             {
                 var v1 = VisualTreeHelper.GetParent(o);
@@ -613,7 +617,7 @@ namespace PriroNex
                 else
                 {
                     pointerHeight = Height;
-                    pointerCount = i % Step == 0 ? SegmentHeight : SegmentHeight * 1.5;
+                    pointerCount = i % Step == 0 ? Height - SegmentHeight : Height - SegmentHeight / 2;
                 }
 
                 drawingContext.DrawLine(ThinPen, new Point(x, pointerHeight), new Point(x, pointerCount));
