@@ -78,13 +78,26 @@ namespace PriroNex
 
 		private void WaitConfirmCallback(object o)
 		{
-			waitConfirm.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-
-			textBox.Dispatcher.BeginInvoke(new Action(() =>
+			var timer = waitConfirm;
+			var box = textBox;
+			if (disposed || timer == null || box == null)
 			{
-				if (DataText != textBox.Text)
+				return;
+			}
+			try
+			{
+				timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+			}
+			catch (ObjectDisposedException)
+			{
+				return;
+			}
+
+			box.Dispatcher.BeginInvoke(new Action(() =>
+			{
+				if (!disposed && DataText != box.Text)
 				{
-					DataText = textBox.Text;
+					DataText = box.Text;
 				}
 			}), DispatcherPriority.Normal, null);
 		}
