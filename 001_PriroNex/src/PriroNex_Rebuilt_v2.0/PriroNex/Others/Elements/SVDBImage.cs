@@ -185,16 +185,17 @@ namespace PriroNex
             if (error)
             {
                 // Se non c'è la stringa o è nulla, restituisce immagine nulla
+                dataControlImage = null;
                 if (!Dispatcher.CheckAccess())
                 {
                     Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        defaultBackground = Background = dataControlImage = null;
+                        defaultBackground = Background = null;
                     }));
                 }
                 else
                 {
-                    defaultBackground = Background = dataControlImage = null;
+                    defaultBackground = Background = null;
                 }
             }
 
