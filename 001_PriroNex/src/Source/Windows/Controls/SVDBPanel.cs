@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Globalization;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
@@ -61,7 +62,7 @@ namespace PriroNex
 
             string result = string.Empty;
             string numbers = DataText;
-            string query = GetSQLString().Replace("@Numbers", (numbers ?? string.Empty).Trim());
+            string query = GetSQLString().Replace("@Numbers", NumbersForQuery(numbers));
             if (query != string.Empty && App.DatabaseView != null)
             {
                 IDbCommand dbcmd = null;
@@ -91,6 +92,20 @@ namespace PriroNex
             }
 
             Dispatcher.BeginInvoke(() => SetData(result, forceUpdate));
+        }
+
+        private static string NumbersForQuery(string numbers)
+        {
+            string trimmed = (numbers ?? string.Empty).Trim();
+            if (trimmed == string.Empty)
+                return trimmed;
+            foreach (string part in trimmed.Split(','))
+            {
+                decimal d;
+                if (!decimal.TryParse(part.Trim(), NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out d))
+                    return string.Empty;
+            }
+            return trimmed;
         }
 
         public override void SetTestDB(string text)
