@@ -1325,7 +1325,7 @@ namespace PriroNex
                     if (baseControlParent != null)
                     {
                         baseControlParent.Hide(TimeSpan.Zero, hideTime, true, hideImmediatly);
-                        if (!baseControlParent.HasTransition) { this.HideAll(hideTime, true, forceCommand, hideImmediatly, true); }
+                        if (!baseControlParent.HasTransition && baseControlParent is SVPanel) { (baseControlParent as SVPanel).HideAll(hideTime, true, forceCommand, hideImmediatly, true); }
                     }
                 }
             }
@@ -1340,7 +1340,7 @@ namespace PriroNex
                             if (ctrl != null)
                             {
                                 ctrl.Hide(TimeSpan.Zero, hideTime, true, hideImmediatly);
-                                this.HideAll(hideTime, false, forceCommand, hideImmediatly, onlyNotransition);
+                                if (ctrl is SVPanel) { (ctrl as SVPanel).HideAll(hideTime, false, forceCommand, hideImmediatly, onlyNotransition); }
                             }
                         }
                     }
