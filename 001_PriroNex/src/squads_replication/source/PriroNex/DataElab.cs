@@ -89,11 +89,14 @@ namespace PriroNex
                             ((DataElabItem)App.ResourceData["GapBlue"]).Text = datas[13];
                             ((DataElabItem)App.ResourceData["VelocitaStSpBlue"]).Text = datas[34];
                             ((DataElabItem)App.ResourceData["VelocitaLapBlue"]).Text = datas[35];
-                            ((DataElabItem)App.ResourceData["Field1Blue"]).Text = datas[39];
-                            ((DataElabItem)App.ResourceData["Field2Blue"]).Text = datas[40];
-                            ((DataElabItem)App.ResourceData["Field3Blue"]).Text = datas[41];
-                            ((DataElabItem)App.ResourceData["Field4Blue"]).Text = datas[42];
-                            ((DataElabItem)App.ResourceData["Field5Blue"]).Text = datas[43];
+                            if (datas.Count > 43)
+                            {
+                                ((DataElabItem)App.ResourceData["Field1Blue"]).Text = datas[39];
+                                ((DataElabItem)App.ResourceData["Field2Blue"]).Text = datas[40];
+                                ((DataElabItem)App.ResourceData["Field3Blue"]).Text = datas[41];
+                                ((DataElabItem)App.ResourceData["Field4Blue"]).Text = datas[42];
+                                ((DataElabItem)App.ResourceData["Field5Blue"]).Text = datas[43];
+                            }
                             if (!Globals.Instance.StandardVersion && datas.Count >= 46)
                             {
                                 ((DataElabItem)App.ResourceData["Flag1Blue"]).Text = datas[44];
@@ -188,11 +191,14 @@ namespace PriroNex
                             ((DataElabItem)App.ResourceData["BestTimeSocieta"]).Text = datas[36];
                             ((DataElabItem)App.ResourceData["PrevSocieta"]).Text = datas[37];
                             ((DataElabItem)App.ResourceData["SuccSocieta"]).Text = datas[38];
-                            ((DataElabItem)App.ResourceData["Field1"]).Text = datas[39];
-                            ((DataElabItem)App.ResourceData["Field2"]).Text = datas[40];
-                            ((DataElabItem)App.ResourceData["Field3"]).Text = datas[41];
-                            ((DataElabItem)App.ResourceData["Field4"]).Text = datas[42];
-                            ((DataElabItem)App.ResourceData["Field5"]).Text = datas[43];
+                            if (datas.Count > 43)
+                            {
+                                ((DataElabItem)App.ResourceData["Field1"]).Text = datas[39];
+                                ((DataElabItem)App.ResourceData["Field2"]).Text = datas[40];
+                                ((DataElabItem)App.ResourceData["Field3"]).Text = datas[41];
+                                ((DataElabItem)App.ResourceData["Field4"]).Text = datas[42];
+                                ((DataElabItem)App.ResourceData["Field5"]).Text = datas[43];
+                            }
                             if (!Globals.Instance.StandardVersion && datas.Count >= 46)
                             {
                                 ((DataElabItem)App.ResourceData["Flag1"]).Text = datas[44];
@@ -278,7 +284,7 @@ namespace PriroNex
                         }
                     }
                 }
-                else if (data.StartsWith("$STARTXB") && datas.Count > 16)
+                else if (data.StartsWith("$STARTXB") && datas.Count > 17)
                 {
                     CaptionElement ce = new();
                     ce.Number = datas[17];
@@ -1016,7 +1022,7 @@ namespace PriroNex
                         string tempo = "";
                         int iTempo = 0;
                         // tempo
-                        if (mode == TimeMode.Seconds)
+                        if (mode != TimeMode.Seconds)
                         {
                             if (GenericFunctions.ParseStringNumberFromString(data, 9, 2) != "00")
                             {
