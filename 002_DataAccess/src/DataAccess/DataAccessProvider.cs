@@ -118,25 +118,25 @@ namespace DataAccess
         public IDbConnection CreateConnection(string connectionString, DatabaseType database)
         {
             // clear potientially old or unmastched connectiosn
-            if (sqlConnection != null)
+            if (sqlConnection != null && sqlConnection != DBConnection)
             {
                 sqlConnection.StateChange -= Conn_StateChange;
                 sqlConnection.Dispose();
                 sqlConnection = null;
             }
-            if (mySqlConnection != null)
+            if (mySqlConnection != null && mySqlConnection != DBConnection)
             {
                 mySqlConnection.StateChange -= Conn_StateChange;
                 mySqlConnection.Dispose();
                 mySqlConnection = null;
             }
-            if (SqliteConnection != null)
+            if (SqliteConnection != null && SqliteConnection != DBConnection)
             {
                 SqliteConnection.StateChange -= Conn_StateChange;
                 SqliteConnection.Dispose();
                 SqliteConnection = null;
             }
-            if (oleDbConnection != null)
+            if (oleDbConnection != null && oleDbConnection != DBConnection)
             {
                 oleDbConnection.StateChange -= Conn_StateChange;
                 oleDbConnection.Dispose();
@@ -641,7 +641,7 @@ namespace DataAccess
             whereBuilder.Replace(" and |end", "");
             queryBuilder.Append(identifierSet ? whereBuilder.ToString() : "");
 
-            int result = ExecuteNonQuery(queryBuilder.ToString(), parameters) ?? 0;
+            int result = identifierSet ? (ExecuteNonQuery(queryBuilder.ToString(), parameters) ?? 0) : 0;
 
             return result;
         }
