@@ -367,7 +367,7 @@ namespace PriroNex
                 }
                 foreach (string str in list)
                 {
-                    if (data.StartsWith(((char)(int)0x14).ToString(), StringComparison.Ordinal) && str.Length == 31)
+                    if (str.StartsWith(((char)(int)0x14).ToString(), StringComparison.Ordinal) && str.Length == 31)
                     {
                         dataElab.ElabDataReiPro(str);
                     }
