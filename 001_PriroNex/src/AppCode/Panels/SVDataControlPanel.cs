@@ -970,6 +970,8 @@ namespace PriroNex
                 
 
             }
+            else
+                return true;
             return false;
         }
         

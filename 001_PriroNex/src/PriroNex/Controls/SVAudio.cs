@@ -195,6 +195,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
             return false;
         }
         #endregion

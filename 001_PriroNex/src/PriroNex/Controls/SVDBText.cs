@@ -418,6 +418,7 @@ namespace PriroNex
         {
             if (base.ExecuteCommand(command, value))
             {
+                return true;
             }
             else if (command == CommandIndex.SVDatabase_Refresh)
             {

@@ -1420,6 +1420,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
             return false;
         }
 

@@ -195,8 +195,7 @@ namespace PriroNex
 
         public override bool ExecuteCommand(CommandIndex command, string value)
         {
-            base.ExecuteCommand(command, value);
-            return false;
+            return base.ExecuteCommand(command, value);
         }
 
         private void Disconnect()

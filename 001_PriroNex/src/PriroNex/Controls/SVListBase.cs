@@ -4150,6 +4150,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
             return false;
         }
 

@@ -428,7 +428,7 @@ namespace PriroNex
                     return false;
             }
             else
-                return false;
+                return true;
         }
 
         void textBox_KeyDown(object sender, KeyEventArgs e)

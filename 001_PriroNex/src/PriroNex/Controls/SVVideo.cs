@@ -253,6 +253,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
             return false;
         }
         #endregion

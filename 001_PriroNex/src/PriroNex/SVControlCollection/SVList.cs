@@ -135,6 +135,8 @@ namespace PriroNex
                     return true;
                 }
             }
+            else
+                return true;
 
             return false;
         }

@@ -244,6 +244,8 @@ namespace PriroNex
 					return true;
 				}
 			}
+			else
+				return true;
 			return false;
 		}
 

@@ -601,6 +601,8 @@ namespace PriroNex
 					return true;
 				}
 			}
+			else
+				return true;
 			return false;
 		}
 

@@ -266,6 +266,8 @@ namespace PriroNex
                     UpdateDB(false);
                 }
             }
+            else
+                return true;
             return false;
         }
     }
