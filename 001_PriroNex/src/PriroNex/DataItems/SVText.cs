@@ -61,13 +61,24 @@ namespace PriroNex
 
         private void WaitConfirmCallback(object o)
         {
-            waitConfirm.Change(Timeout.Infinite, Timeout.Infinite);
+            var timer = waitConfirm;
+            var box = textBox;
+            if (disposed || timer == null || box == null)
+                return;
+            try
+            {
+                timer.Change(Timeout.Infinite, Timeout.Infinite);
+            }
+            catch (ObjectDisposedException)
+            {
+                return;
+            }
 
-            textBox.Dispatcher.BeginInvoke(new Action(delegate
+            box.Dispatcher.BeginInvoke(new Action(delegate
                         {
-                            if (DataText != textBox.Text)
+                            if (!disposed && DataText != box.Text)
                             {
-                                DataText = textBox.Text;
+                                DataText = box.Text;
                             }
                         }
                     ), System.Windows.Threading.DispatcherPriority.Normal);
