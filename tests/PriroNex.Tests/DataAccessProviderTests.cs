@@ -28,6 +28,13 @@ namespace PriroNex.Tests
         [DatabaseColumn] public string Missing { get; set; }
     }
 
+    // same table, no identifier: Update has no row to pick
+    [DatabaseTable(TableName = "pn_athlete")]
+    public class AthleteNoKey
+    {
+        [DatabaseColumn(ColumnName = "athlete_name")] public string Name { get; set; }
+    }
+
     // mapped by convention: table = class name, <Type>ID = key + auto-value
     public class PnRun
     {
@@ -74,6 +81,8 @@ namespace PriroNex.Tests
             Assert.True(dap.IsConnected);
             if (db == "sqlite") Assert.Equal(Path.Combine(dir, "t.db"), dap.FileName);
             else Assert.Equal("prironex_test", dap.DatabaseName);
+            dap.CreateConnection().Dispose(); // a further connection leaves the open one alone
+            Assert.True(dap.IsConnected);
             dap.CloseConnection();
             Assert.False(dap.IsConnected);
         }
@@ -131,6 +140,7 @@ namespace PriroNex.Tests
             Assert.Equal(9.75, dap.SelectAll<Athlete>("WHERE athlete_name = 'Bob'").Single().Time);
             Assert.Equal(1, dap.Update<Athlete>(a => a.Name == "Ann", a => a.Lane = Lane.Red));
             Assert.Equal(Lane.Red, dap.Select<Athlete>(a => a.Name == "Ann").Single().Lane);
+            Assert.Equal(0, dap.Update(new AthleteNoKey { Name = "Zed" })); // no WHERE: no row is written
 
             Assert.Equal(1, dap.Delete(bob));
             Assert.Equal("Ann", Assert.Single(dap.SelectAll<Athlete>()).Name);
