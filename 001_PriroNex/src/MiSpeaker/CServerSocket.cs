@@ -281,30 +281,30 @@ namespace PriroNex
 
                 lock (lockObject)
                 {
-                mBytesReceived = new byte[iRx];
+                    mBytesReceived = new byte[iRx];
 
-                char[] charbuff = new char[encoding.GetCharCount(theSockId.dataBuffer, 0, iRx)];
-                Array.Copy(theSockId.dataBuffer, mBytesReceived, iRx);
-                encoding.GetChars(theSockId.dataBuffer, 0, iRx, charbuff, 0);
-                mTextReceived = new string(charbuff);
+                    char[] charbuff = new char[encoding.GetCharCount(theSockId.dataBuffer, 0, iRx)];
+                    Array.Copy(theSockId.dataBuffer, mBytesReceived, iRx);
+                    encoding.GetChars(theSockId.dataBuffer, 0, iRx, charbuff, 0);
+                    mTextReceived = new string(charbuff);
 
-                #region Gestione dei messaggi troppo lunghi
-                if (!oldText.ContainsKey(theSockId.m_currentSocket))
-                {
-                    oldText.Add(theSockId.m_currentSocket, string.Empty);
-                }
-                else
-                {
-                    if (!string.IsNullOrEmpty(oldText[theSockId.m_currentSocket]))
+                    #region Gestione dei messaggi troppo lunghi
+                    if (!oldText.ContainsKey(theSockId.m_currentSocket))
                     {
-                        mTextReceived = oldText[theSockId.m_currentSocket] + mTextReceived;
+                        oldText.Add(theSockId.m_currentSocket, string.Empty);
                     }
-                }
-                #endregion
+                    else
+                    {
+                        if (!string.IsNullOrEmpty(oldText[theSockId.m_currentSocket]))
+                        {
+                            mTextReceived = oldText[theSockId.m_currentSocket] + mTextReceived;
+                        }
+                    }
+                    #endregion
 
-                ReceiveDataInternet(theSockId.m_currentSocket, mTextReceived);
+                    ReceiveDataInternet(theSockId.m_currentSocket, mTextReceived);
 
-                if (OnRead != null) OnRead.Invoke(theSockId.m_currentSocket);
+                    if (OnRead != null) OnRead.Invoke(theSockId.m_currentSocket);
                 }
 
                 WaitForData(theSockId.m_currentSocket);
