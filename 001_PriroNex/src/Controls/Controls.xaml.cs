@@ -606,14 +606,14 @@ namespace PriroNex.Controls
                         SVPanel panel = fwElement as SVPanel;
                         if (panel.GetObjects() != null)
                         {
-                            List<UIElement> gg = new List<UIElement>();
+                            List<UIElement> children = new List<UIElement>();
                             foreach (UIElement element in panel.GetObjects())
                             {
-                                gg.Add(element);
+                                children.Add(element);
                             }
-                            for (int i = 0; i < gg.Count; i++)
+                            for (int i = 0; i < children.Count; i++)
                             {
-                                FrameworkElement element = gg[i] as FrameworkElement;
+                                FrameworkElement element = children[i] as FrameworkElement;
                                 if (element is SVUserControl)
                                 {
                                    

@@ -1513,8 +1513,8 @@ namespace PriroNex.Controls
             }
             else if (t == typeof(SVCounterProperty))
             {
-                SVCounterProperty rectProp = Prop as SVCounterProperty;
-                if ((string)colorItem.Tag == ml.ml_string(193, "Color")) rectProp.ForeColor = colorItem.Value;
+                SVCounterProperty cntProp = Prop as SVCounterProperty;
+                if ((string)colorItem.Tag == ml.ml_string(193, "Color")) cntProp.ForeColor = colorItem.Value;
             }
         }
     }

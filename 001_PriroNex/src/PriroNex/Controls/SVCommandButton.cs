@@ -244,13 +244,13 @@ namespace PriroNex
                             {
                                 for (int i = OnCommandList.Count - 1; i >= 0; i--)
                                 {
-                                    var obj_ = OnCommandList[i];
-                                    if (obj_.Length >= 4)
+                                    var prevObj = OnCommandList[i];
+                                    if (prevObj.Length >= 4)
                                     {
-                                        if ((commandEvent.Command == CommandIndex.SVRequestList_UsePreviousNumber && (CommandIndex)obj_[1] == CommandIndex.SVRequestList_InsertNumber) ||
-                                            (commandEvent.Command == CommandIndex.SVDBPanel_UsePreviousNumber && (CommandIndex)obj_[1] == CommandIndex.SVDBPanel_InsertNumber))
+                                        if ((commandEvent.Command == CommandIndex.SVRequestList_UsePreviousNumber && (CommandIndex)prevObj[1] == CommandIndex.SVRequestList_InsertNumber) ||
+                                            (commandEvent.Command == CommandIndex.SVDBPanel_UsePreviousNumber && (CommandIndex)prevObj[1] == CommandIndex.SVDBPanel_InsertNumber))
                                         {
-                                            commandEvent.LastValue = (string)obj_[3];
+                                            commandEvent.LastValue = (string)prevObj[3];
                                             if (commandEvent.Command == CommandIndex.SVRequestList_UsePreviousNumber)
                                             {
                                                 commandEvent.Command = CommandIndex.SVRequestList_InsertNumber;

@@ -2090,7 +2090,7 @@ namespace PriroNex
                 }
                 else
                 {
-                    timerInsertControl = (int)TimeInsertControl.TotalMilliseconds / DEFAULT_MAX_ITEM_COUNT;
+                    timerInsertControl = (int)TimeInsertControl.TotalMilliseconds / 10;
                 }
             }
             else if (currentItemCount > itemCount)
@@ -2103,7 +2103,7 @@ namespace PriroNex
                 }
                 else
                 {
-                    timerRemoveControl = (int)TimeInsertControl.TotalMilliseconds / DEFAULT_MAX_ITEM_COUNT;
+                    timerRemoveControl = (int)TimeInsertControl.TotalMilliseconds / 10;
                 }
             }
             else

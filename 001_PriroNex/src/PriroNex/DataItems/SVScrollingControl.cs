@@ -544,8 +544,8 @@ namespace PriroNex
                     if (IsScrollingStarted)
                     {
                         tickerStoryboard.Pause(this);
-                        var ddd = tickerStoryboard.GetCurrentTime(this);
-                        if (ddd != null)
+                        var currentTime = tickerStoryboard.GetCurrentTime(this);
+                        if (currentTime != null)
                         {
                             if (App.OutputTypeGT != OutputType.None && (App.OutputTypeGT == OutputType.EmulatorTestRendering || App.OutputTypeGT == OutputType.DeckLink))
                             {
@@ -563,7 +563,7 @@ namespace PriroNex
                             clockGroup = null;
                             tickerStoryboard.Stop(this);
                             tickerStoryboard.Begin(this, true);
-                            tickerStoryboard.SeekAlignedToLastTick(this, (TimeSpan)ddd,System.Windows.Media.Animation.TimeSeekOrigin.BeginTime);
+                            tickerStoryboard.SeekAlignedToLastTick(this, (TimeSpan)currentTime,System.Windows.Media.Animation.TimeSeekOrigin.BeginTime);
                         }
                         else
                             tickerStoryboard.Resume(this);
