@@ -210,7 +210,7 @@ namespace PriroNex.Class
                     try
                     {
                         AddRegistryKey("DatabaseConnection", string.Empty);
-                        AddRegistryKey("DatabaseType", 1.ToString());
+                        AddRegistryKey("DatabaseType", ((int)DataAccess.DatabaseType.SqlServer).ToString());
                         AddRegistryKey("SQLRaceString", string.Empty);
                         AddRegistryKey("SQLRaceRun", "0");
                         version = "1.2.19.2";
@@ -312,7 +312,7 @@ namespace PriroNex.Class
                 {
                     try
                     {
-                        AddRegistryKey("BackendType", 0.ToString());
+                        AddRegistryKey("BackendType", ((int)BackendType.Standard).ToString());
                         version = "3.0.2.0";
                     }
                     catch { }

@@ -29,7 +29,7 @@ namespace PriroNex.Controls
             Closed += new EventHandler(CommandGrid_Closed);
 
             shortCut.Items.Add(new Item("None", MacroEnum.NoMacro));
-            for (MacroEnum index = MacroEnum.F1; (int)index < 88; index++)
+            for (MacroEnum index = MacroEnum.F1; index <= MacroEnum.ShiftCtrlAltF11; index++)
             {
                 shortCut.Items.Add(new Item(SVCommandButton.GetSpeech(index, true), index));
             }
@@ -187,10 +187,10 @@ namespace PriroNex.Controls
 
         private void SetRow(int index, string controlName)
         {
-            ComboBox controlCombo = (ComboBox)MyPerDataGrid.GetControl(index, 1);
-            ComboBox commandCombo = (ComboBox)MyPerDataGrid.GetControl(index, 2);
-            MaskedTextBox startMaskedTextBox = (MaskedTextBox)MyPerDataGrid.GetControl(index, 3);
-            MaskedTextBox repetitionMaskedTextBox = (MaskedTextBox)MyPerDataGrid.GetControl(index, 4);
+            ComboBox controlCombo = (ComboBox)MyPerDataGrid.GetControl(index, (int)ColumnTypeEnum.ControlName);
+            ComboBox commandCombo = (ComboBox)MyPerDataGrid.GetControl(index, (int)ColumnTypeEnum.Command);
+            MaskedTextBox startMaskedTextBox = (MaskedTextBox)MyPerDataGrid.GetControl(index, (int)ColumnTypeEnum.StartTime);
+            MaskedTextBox repetitionMaskedTextBox = (MaskedTextBox)MyPerDataGrid.GetControl(index, (int)ColumnTypeEnum.RepetitionTime);
 
             controlCombo.SelectionChanged += commandCombo_SelectionChanged;
             controlCombo.Tag = commandCombo;
@@ -221,7 +221,7 @@ namespace PriroNex.Controls
         {
             for (int index = 0;; index++)
             {
-                Label l = (Label)MyPerDataGrid.GetControl(index, 0);
+                Label l = (Label)MyPerDataGrid.GetControl(index, (int)ColumnTypeEnum.Index);
                 if (l == null)
                 {
                     break;
@@ -408,11 +408,11 @@ namespace PriroNex.Controls
 
         private void Header_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            MyPerDataGrid.GetColumn(0).Width = HeaderOrder.Width;
-            MyPerDataGrid.GetColumn(1).Width = HeaderControlName.Width;
-            MyPerDataGrid.GetColumn(2).Width = HeaderCommandName.Width;
-            MyPerDataGrid.GetColumn(3).Width = HeaderStartTime.Width;
-            MyPerDataGrid.GetColumn(4).Width = HeaderRepetitionTime.Width;
+            MyPerDataGrid.GetColumn((int)ColumnTypeEnum.Index).Width = HeaderOrder.Width;
+            MyPerDataGrid.GetColumn((int)ColumnTypeEnum.ControlName).Width = HeaderControlName.Width;
+            MyPerDataGrid.GetColumn((int)ColumnTypeEnum.Command).Width = HeaderCommandName.Width;
+            MyPerDataGrid.GetColumn((int)ColumnTypeEnum.StartTime).Width = HeaderStartTime.Width;
+            MyPerDataGrid.GetColumn((int)ColumnTypeEnum.RepetitionTime).Width = HeaderRepetitionTime.Width;
         }
     }
 }

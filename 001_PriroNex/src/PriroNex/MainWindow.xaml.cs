@@ -155,7 +155,7 @@ namespace PriroNex
             if (sender is PreviewWindow)
                 commandButton.Reset(WindowType.PreviewWindow, true);
             else
-                commandButton.Reset((WindowType)(App.PlayWindowList.IndexOf(sender as PlayWindow) + 2), true);
+                commandButton.Reset((WindowType)(App.PlayWindowList.IndexOf(sender as PlayWindow) + (int)WindowType.PlayWindow1), true);
         }
 
         // the timing server's and the operators' lines: raised on a socket thread
@@ -169,8 +169,8 @@ namespace PriroNex
             ShowWindow window = null;
             if (windowType == WindowType.PreviewWindow)
                 window = configuration.PreviewWindow;
-            else if ((int)windowType - 2 < App.PlayWindowList.Count)
-                window = App.PlayWindowList[(int)windowType - 2];
+            else if ((int)windowType - (int)WindowType.PlayWindow1 < App.PlayWindowList.Count)
+                window = App.PlayWindowList[(int)windowType - (int)WindowType.PlayWindow1];
             window?.Dispatcher.BeginInvoke(new Action(() => window.ExecuteCommand(controlName, command, value)));
         }
 

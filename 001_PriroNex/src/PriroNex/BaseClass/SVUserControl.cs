@@ -159,7 +159,7 @@ namespace PriroNex.BaseClass
 
          if (this is SVLottie)
          {
-            TransitionIndex = 1;
+            TransitionIndex = (int)SVTranslationStoryboardIndex.VisibilityIndex;
             ShowTransitionDuration = TimeSpan.Zero;
          }
       }

@@ -980,19 +980,19 @@ public partial class CommandButtons : UserControl
         {
             return;
         }
-        if (comboBoxWindowType.SelectedIndex == 0)
+        if (comboBoxWindowType.SelectedIndex == (int)WindowType.AllPlayWindows)
         {
             buttonAllWindows.Background = new SolidColorBrush(Colors.LightGreen);
             buttonPlayWindow.ClearValue(Button.BackgroundProperty);
             buttonPreviewWindow.ClearValue(Button.BackgroundProperty);
         }
-        else if (comboBoxWindowType.SelectedIndex == 1)
+        else if (comboBoxWindowType.SelectedIndex == (int)WindowType.PreviewWindow)
         {
             buttonAllWindows.ClearValue(Button.BackgroundProperty);
             buttonPlayWindow.ClearValue(Button.BackgroundProperty);
             buttonPreviewWindow.Background = new SolidColorBrush(Colors.LightGreen);
         }
-        else if (comboBoxWindowType.SelectedIndex == 2)
+        else if (comboBoxWindowType.SelectedIndex == (int)WindowType.PlayWindow1)
         {
             buttonAllWindows.ClearValue(Button.BackgroundProperty);
             buttonPlayWindow.Background = new SolidColorBrush(Colors.LightGreen);
@@ -1035,19 +1035,19 @@ public partial class CommandButtons : UserControl
         if (key == Key.F1 && isCtrl && !isAlt && !isShift)
         {
             //select all windows
-            comboBoxWindowType.SelectedIndex = 0;
+            comboBoxWindowType.SelectedIndex = (int)WindowType.AllPlayWindows;
             return true;
         }
         else if (key == Key.F2 && isCtrl && !isAlt && !isShift)
         {
             //select preview
-            comboBoxWindowType.SelectedIndex = 1;
+            comboBoxWindowType.SelectedIndex = (int)WindowType.PreviewWindow;
             return true;
         }
         else if (key == Key.F3 && isCtrl && !isAlt && !isShift)
         {
             //select play window
-            comboBoxWindowType.SelectedIndex = 2;
+            comboBoxWindowType.SelectedIndex = (int)WindowType.PlayWindow1;
             return true;
         }
 
@@ -1071,9 +1071,9 @@ public partial class CommandButtons : UserControl
                                     //execute Preview
                                     button.ExecuteCommand(wt, ref list, true);
                                 }
-                                else if ((int)wt - 2 < App.PlayWindowList.Count)
+                                else if ((int)wt - (int)WindowType.PlayWindow1 < App.PlayWindowList.Count)
                                 {
-                                    if (App.PlayWindowList[(int)wt - 2] != null)
+                                    if (App.PlayWindowList[(int)wt - (int)WindowType.PlayWindow1] != null)
                                     {
                                         //execute play window
                                         button.ExecuteCommand(wt, ref list, true);
@@ -1124,9 +1124,9 @@ public partial class CommandButtons : UserControl
                                         return false;
                                     }
                                 }
-                                else if ((int)wt - 2 < App.PlayWindowList.Count)
+                                else if ((int)wt - (int)WindowType.PlayWindow1 < App.PlayWindowList.Count)
                                 {
-                                    if (App.PlayWindowList[(int)wt - 2] != null)
+                                    if (App.PlayWindowList[(int)wt - (int)WindowType.PlayWindow1] != null)
                                     {
                                         //execute play window
                                         if (!button.ExecuteCommand(wt, ref list, true))
@@ -1278,7 +1278,7 @@ public partial class CommandButtons : UserControl
 
     private void buttonAllWindows_Click(object sender, RoutedEventArgs e)
     {
-        comboBoxWindowType.SelectedIndex = 0;
+        comboBoxWindowType.SelectedIndex = (int)WindowType.AllPlayWindows;
     }
 
     public void SetMacroVisibility(List<string> controlNames)
@@ -1301,12 +1301,12 @@ public partial class CommandButtons : UserControl
 
     private void buttonPreviewWindow_Click(object sender, RoutedEventArgs e)
     {
-        comboBoxWindowType.SelectedIndex = 1;
+        comboBoxWindowType.SelectedIndex = (int)WindowType.PreviewWindow;
     }
 
     private void buttonPlayWindow_Click(object sender, RoutedEventArgs e)
     {
-        comboBoxWindowType.SelectedIndex = 2;
+        comboBoxWindowType.SelectedIndex = (int)WindowType.PlayWindow1;
     }
 
     public bool ExecuteByName(string name, bool canSendToOtherInstance)
@@ -1338,9 +1338,9 @@ public partial class CommandButtons : UserControl
                                         return false;
                                     }
                                 }
-                                else if ((int)wt - 2 < App.PlayWindowList.Count)
+                                else if ((int)wt - (int)WindowType.PlayWindow1 < App.PlayWindowList.Count)
                                 {
-                                    if (App.PlayWindowList[(int)wt - 2] != null)
+                                    if (App.PlayWindowList[(int)wt - (int)WindowType.PlayWindow1] != null)
                                     {
                                         //execute play window
                                         if (!button.ExecuteCommand(wt, ref list, canSendToOtherInstance))

@@ -161,14 +161,14 @@ namespace PriroNex.Controls
 			comboBoxBackendType.Items.Add("Vulkan (Beta)");
 
 
-			if (comboBoxOutputType.SelectedIndex == 1 || comboBoxOutputType.SelectedIndex == 3)
+			if (comboBoxOutputType.SelectedIndex == (int)OutputType.EmulatorTestRendering || comboBoxOutputType.SelectedIndex == (int)OutputType.DeckLink)
             {
                 comboBoxBackendType.SelectedIndex = PriroNexConfig.Instance.GetRegistryValue<int>("BackendType");
                 comboBoxBackendType.IsEnabled = true;
             }
 			else
 			{
-				comboBoxBackendType.SelectedIndex = 0;
+				comboBoxBackendType.SelectedIndex = (int)BackendType.Standard;
 				comboBoxBackendType.IsEnabled = true;
 			}
 
@@ -295,11 +295,11 @@ namespace PriroNex.Controls
 			if (initForm)
 				return;
 			SetComboBoxResolution();
-			if (comboBoxOutputType.SelectedIndex == 1 || comboBoxOutputType.SelectedIndex == 3)
+			if (comboBoxOutputType.SelectedIndex == (int)OutputType.EmulatorTestRendering || comboBoxOutputType.SelectedIndex == (int)OutputType.DeckLink)
 				comboBoxBackendType.IsEnabled = true;
 			else
 			{
-				comboBoxBackendType.SelectedIndex = 0;
+				comboBoxBackendType.SelectedIndex = (int)BackendType.Standard;
 				comboBoxBackendType.IsEnabled = true;
 			}
 		}
@@ -345,7 +345,7 @@ namespace PriroNex.Controls
 					DeckLink.FillComboBoxVideoFormat(comboBoxResolution);
 					if (comboBoxResolution.Items.Count == 0 && App.IsForCreateTemplate)
 					{
-						comboBoxOutputType.SelectedIndex = 0;
+						comboBoxOutputType.SelectedIndex = (int)OutputType.Emulator;
 						foreach (var resolution in emulatorResolution)
 						{
 							comboBoxResolution.Items.Add(resolution);
@@ -671,7 +671,7 @@ namespace PriroNex.Controls
 			var socket = (CClientSocket)System.Windows.Application.Current.Resources["ClientSocket"];
 			socket?.SendUserText("$STARTF0");
 
-            if (comboBoxOutputType.SelectedIndex != 3)
+            if (comboBoxOutputType.SelectedIndex != (int)OutputType.DeckLink)
                 buttonAddPlayWindow.IsEnabled = true;
 			return true;
 		}

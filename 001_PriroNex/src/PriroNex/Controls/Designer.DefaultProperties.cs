@@ -108,7 +108,7 @@ namespace PriroNex.Controls
 			items.Add(propertyItemDropDownList2);
 			if (property.TransitionIndex != 0)
 			{
-				if (property.TransitionIndex == 20)
+				if (property.TransitionIndex == (int)SVTranslationStoryboardIndex.CustomIndex)
 				{
 					PropertyItemFile propertyItemFile = new PropertyItemFile(ml.ml_string(640, "Custom Transition In"), property.CustomTransitionIn);
 					propertyItemFile.Tag = ml.ml_string(640, "Custom Transition In");
@@ -138,7 +138,7 @@ namespace PriroNex.Controls
 				items.Add(propertyItemDouble2);
 				if (property.TransitionHasDirection)
 				{
-					propertyItemDropDownList2 = new PropertyItemDropDownList(ml.ml_string(206, "Transition direction"), SVUserControl.GetTransitionDirectionString(property.TransitionDirection), (property.TransitionIndex == 11) ? ml.ml_string(588, "Top|Down|Left|Right|TopLeft|TopRight|DownLeft|DownRight") : ml.ml_string(589, "Top|Down|Left|Right"));
+					propertyItemDropDownList2 = new PropertyItemDropDownList(ml.ml_string(206, "Transition direction"), SVUserControl.GetTransitionDirectionString(property.TransitionDirection), (property.TransitionIndex == (int)SVTranslationStoryboardIndex.GrowIndex) ? ml.ml_string(588, "Top|Down|Left|Right|TopLeft|TopRight|DownLeft|DownRight") : ml.ml_string(589, "Top|Down|Left|Right"));
 					propertyItemDropDownList2.Tag = ml.ml_string(206, "Transition direction");
 					propertyItemDropDownList2.ValueChanged += new PropertyItemDropDownList.ValueChangedHandle(cmbItem_ValueChanged);
 					propertyItemDropDownList2.CategoryKey = "11 - " + ml.ml_string(420, "Transition");
@@ -157,7 +157,7 @@ namespace PriroNex.Controls
 				propertyItemDropDownList2.ValueChanged += new PropertyItemDropDownList.ValueChangedHandle(cmbItem_ValueChanged);
 				propertyItemDropDownList2.CategoryKey = "11 - " + ml.ml_string(420, "Transition");
 				items.Add(propertyItemDropDownList2);
-				if (property.TransitionIndexOut == 20 || (property.TransitionIndexOut == 0 && property.TransitionIndex == 20))
+				if (property.TransitionIndexOut == (int)SVTranslationStoryboardIndex.CustomIndex || (property.TransitionIndexOut == 0 && property.TransitionIndex == (int)SVTranslationStoryboardIndex.CustomIndex))
 				{
 					PropertyItemFile propertyItemFile2 = new PropertyItemFile(ml.ml_string(641, "Custom Transition Out"), property.CustomTransitionOut);
 					propertyItemFile2.Tag = ml.ml_string(641, "Custom Transition Out");
@@ -167,7 +167,7 @@ namespace PriroNex.Controls
 				}
 				if (property.TransitionOutHasDirection && property.TransitionNameOut != ml.ml_string(629, "Same like In"))
 				{
-					propertyItemDropDownList2 = new PropertyItemDropDownList(ml.ml_string(625, "Out Transition direction"), SVUserControl.GetTransitionDirectionString(property.TransitionDirectionOut), (property.TransitionIndexOut == 11) ? ml.ml_string(588, "Top|Down|Left|Right|TopLeft|TopRight|DownLeft|DownRight") : ml.ml_string(589, "Top|Down|Left|Right"));
+					propertyItemDropDownList2 = new PropertyItemDropDownList(ml.ml_string(625, "Out Transition direction"), SVUserControl.GetTransitionDirectionString(property.TransitionDirectionOut), (property.TransitionIndexOut == (int)SVTranslationStoryboardIndex.GrowIndex) ? ml.ml_string(588, "Top|Down|Left|Right|TopLeft|TopRight|DownLeft|DownRight") : ml.ml_string(589, "Top|Down|Left|Right"));
 					propertyItemDropDownList2.Tag = ml.ml_string(625, "Out Transition direction");
 					propertyItemDropDownList2.ValueChanged += new PropertyItemDropDownList.ValueChangedHandle(cmbItem_ValueChanged);
 					propertyItemDropDownList2.CategoryKey = "11 - " + ml.ml_string(420, "Transition");

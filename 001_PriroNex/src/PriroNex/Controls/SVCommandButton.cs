@@ -147,9 +147,9 @@ namespace PriroNex
                             }
                             else
                             {
-                                if ((int)windowType - 2 < App.PlayWindowList.Count)
+                                if ((int)windowType - (int)WindowType.PlayWindow1 < App.PlayWindowList.Count)
                                 {
-                                    if (App.PlayWindowList[(int)windowType - 2] != null)
+                                    if (App.PlayWindowList[(int)windowType - (int)WindowType.PlayWindow1] != null)
                                     {
                                         if (!ExecuteCommand(windowType, ref list, !Keyboard.Modifiers.HasFlag(ModifierKeys.Alt)))
                                             return;

@@ -449,7 +449,7 @@ namespace PriroNex
 
                                                             if ((DataElab.Name == "RankingCell" || DataElab.Name == "RankingLapCell" || DataElab.Name == "RankingHeatCell" || DataElab.Name == "RankingLapHeatCell") &&
                                                                 ((_gridDataType == 5 || MiSpeakerDataType == MiSpeakerDataTypeEnum.INFO_FLAG_1 || MiSpeakerDataType == MiSpeakerDataTypeEnum.INFO_FLAG_2)) ||
-                                                                ((DataElab.Name == "StartListCell" || DataElab.Name == "StartListHeatCell") && _gridDataType == 5))
+                                                                ((DataElab.Name == "StartListCell" || DataElab.Name == "StartListHeatCell") && _gridDataType == (int)MiSpeakerDataListTypeEnum.CODE_FIELD_NATION))
                                                             {
                                                                 CheckFlags(textApp);
                                                             }

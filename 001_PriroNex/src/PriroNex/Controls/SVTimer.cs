@@ -345,7 +345,7 @@ namespace PriroNex
 		{
 			stopwatch.Start();
 
-			if (timePrecision == 0 || timePrecision == TimePrecision.Decimals)
+			if (timePrecision == TimePrecision.Seconds || timePrecision == TimePrecision.Decimals)
 				timer = startTimer = 10;
 			else if (timePrecision == TimePrecision.Cents)
 				timer = startTimer = 1;
