@@ -273,8 +273,8 @@ namespace PriroNex.Controls
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                FrameworkElement uiElement = (FrameworkElement)e.UIElement;
-                FrameworkElement parent = (FrameworkElement)e.Parent;
+                FrameworkElement uiElement = e.UIElement;
+                FrameworkElement parent = e.Parent;
 
                 this.AddUIElement(previewTreeViewControls, parent, uiElement, e.SelectControl, true, null, e.FromFile, e.OldIndex);
                                 
@@ -308,9 +308,7 @@ namespace PriroNex.Controls
                if (App.Closing)
                    return;
 
-               FrameworkElement _uiElement = (FrameworkElement)e.UIElement;
-
-               SVTreeViewItem treeViewItem = FindTreeViewItemFromControl(previewTreeViewControls.Items, (FrameworkElement)_uiElement);
+               SVTreeViewItem treeViewItem = FindTreeViewItemFromControl(previewTreeViewControls.Items, e.UIElement);
                if (treeViewItem != null)
                {
                    if (treeViewItem.Parent != null)
@@ -401,8 +399,8 @@ namespace PriroNex.Controls
         {
             this.Dispatcher.BeginInvoke((Action)(() =>
             {
-                FrameworkElement uiElement = (FrameworkElement)e.UIElement;
-                FrameworkElement parent = (FrameworkElement)e.Parent;
+                FrameworkElement uiElement = e.UIElement;
+                FrameworkElement parent = e.Parent;
 
                 this.AddUIElement(playTreeViewControls, parent, uiElement, e.SelectControl, true, e.OldItem,false);
 
@@ -419,7 +417,7 @@ namespace PriroNex.Controls
                 if (App.Closing)
                     return;
 
-                FrameworkElement fw = (FrameworkElement)e.UIElement;
+                FrameworkElement fw = e.UIElement;
 
                 SVTreeViewItem treeViewItem = FindTreeViewItemFromControl(playTreeViewControls.Items, fw);
                 if (treeViewItem != null)
@@ -676,7 +674,7 @@ namespace PriroNex.Controls
                  referenceElement.ResetControlName(null, playWindowIndexA, false);
                  this.Dispatcher.BeginInvoke((Action<SVUserControl, SVUserControl, ContentPresenter, SVTreeViewItem, SVTreeViewItem, bool, bool, int, bool>)((svUserControlB, referenceElementB, contentPresenterB, rootB, treeViewItemB, rootControlB, fromFileB, playWindowIndexB, showControlIfNoTransitionB) =>
                  {
-                     referenceElementB.SetEvents(contentPresenterB, (SVTreeViewItem)rootB, (SVTreeViewItem)treeViewItemB, new Action<SVUserControl, bool, System.Threading.SemaphoreSlim>(DestroyButton_Click), true, rootControlB, fromFileB);                 
+                     referenceElementB.SetEvents(contentPresenterB, rootB, treeViewItemB, new Action<SVUserControl, bool, System.Threading.SemaphoreSlim>(DestroyButton_Click), true, rootControlB, fromFileB);                 
                      svUserControlB.Dispatcher.BeginInvoke((Action)(() =>
                      {
                         if (rootControlB)
@@ -727,7 +725,7 @@ namespace PriroNex.Controls
             if (treeViewItem == null)
                 return;
 
-            FrameworkElement fw = control as FrameworkElement;
+            FrameworkElement fw = control;
             string value;
             String type = control.GetType().Name;
             if (fw != null)
@@ -853,8 +851,7 @@ namespace PriroNex.Controls
                         this._previewWindow.Dispatcher.BeginInvoke((Action)(() =>
                             {
                                 DynloadXaml.XamlUtility xamlUtility = new DynloadXaml.XamlUtility();
-                                System.Windows.FrameworkElement fw = control;
-                                xamlUtility.Content = fw;
+                                xamlUtility.Content = control;
 
                                 System.Text.StringBuilder controlString;
                                 xamlUtility.SaveContentToStringBuilder(false, String.Empty, out controlString);
@@ -1626,7 +1623,7 @@ namespace PriroNex.Controls
                     
                     using (System.Threading.SemaphoreSlim signal0 = new System.Threading.SemaphoreSlim(0, 1))
                     {
-                        this._previewWindow.ChangeControlType((SVUserControl)control, newType, signal0);
+                        this._previewWindow.ChangeControlType(control, newType, signal0);
                         GenericFunctions.Wait(signal0);
                         GC.WaitForPendingFinalizers();
                         GC.Collect();

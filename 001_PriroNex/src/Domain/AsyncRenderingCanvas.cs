@@ -158,8 +158,7 @@ namespace PriroNex
         protected override HitTestResult HitTestCore(PointHitTestParameters hitTestParameters)
         {
             // 由于支持拖动，所以忽略原来的命中测试。直接返回命中成功。
-            var p = hitTestParameters.HitPoint;
-            return new PointHitTestResult(this, p);
+            return new PointHitTestResult(this, hitTestParameters.HitPoint);
 
         }
 

@@ -367,7 +367,7 @@ namespace PriroNex
                 }
                 foreach (string str in list)
                 {
-                    if (str.StartsWith(((char)(int)0x14).ToString(), StringComparison.Ordinal) && str.Length == 31)
+                    if (str.StartsWith(((char)0x14).ToString(), StringComparison.Ordinal) && str.Length == 31)
                     {
                         dataElab.ElabDataReiPro(str);
                     }
@@ -378,7 +378,7 @@ namespace PriroNex
                         if (indice != -1)
                         {
                             string username = str.Substring(indice + 1);
-                            socket.Send(Encoding.UTF8.GetBytes(((char)(int)0x19).ToString() + "PriroNex:" + username + " " + MultiLang.ml.ml_string(749, "is connected") + "\r\n"));
+                            socket.Send(Encoding.UTF8.GetBytes(((char)0x19).ToString() + "PriroNex:" + username + " " + MultiLang.ml.ml_string(749, "is connected") + "\r\n"));
                         }
                     }
                     else

@@ -178,7 +178,7 @@ namespace PriroNex
             if (index >= VirtualChildren.Count)
                 return;
 
-            FrameworkElement element = VirtualChildren[index] as FrameworkElement;
+            FrameworkElement element = VirtualChildren[index];
             if (element == null)
                 return;
 

@@ -24,8 +24,8 @@ namespace PriroNex
         }
         private bool firstTime;
         #region Dependency Properties	
-        public static DependencyProperty RowProperty = DependencyProperty.Register("Row", typeof(int), typeof(SVDataControlPanel), new FrameworkPropertyMetadata((int)1, new PropertyChangedCallback(Row_PropertyChanged)));
-        public static DependencyProperty ColumnProperty = DependencyProperty.Register("Column", typeof(int), typeof(SVDataControlPanel), new FrameworkPropertyMetadata((int)1, new PropertyChangedCallback(Column_PropertyChanged)));
+        public static DependencyProperty RowProperty = DependencyProperty.Register("Row", typeof(int), typeof(SVDataControlPanel), new FrameworkPropertyMetadata(1, new PropertyChangedCallback(Row_PropertyChanged)));
+        public static DependencyProperty ColumnProperty = DependencyProperty.Register("Column", typeof(int), typeof(SVDataControlPanel), new FrameworkPropertyMetadata(1, new PropertyChangedCallback(Column_PropertyChanged)));
         public static DependencyProperty MiSpeakerDataTypeProperty = DependencyProperty.Register("MiSpeakerDataType", typeof(MiSpeakerDataTypeEnum), typeof(SVDataControlPanel), new FrameworkPropertyMetadata(MiSpeakerDataTypeEnum.INFO_POSIZIONE, new PropertyChangedCallback(MiSpeakerDataType_PropertyChanged)));
         public static DependencyProperty MiSpeakerDataListTypeProperty = DependencyProperty.Register("MiSpeakerDataListType", typeof(MiSpeakerDataListTypeEnum), typeof(SVDataControlPanel), new FrameworkPropertyMetadata(MiSpeakerDataListTypeEnum.CODE_FIELD_ORDER, new PropertyChangedCallback(MiSpeakerDataListType_PropertyChanged)));
         public static DependencyProperty MiSpeakerTypeProperty = DependencyProperty.Register("MiSpeakerType", typeof(MiSpeakerTypeEnum), typeof(SVDataControlPanel), new FrameworkPropertyMetadata(MiSpeakerTypeEnum.FromDataType, new PropertyChangedCallback(MiSpeakerType_PropertyChanged)));

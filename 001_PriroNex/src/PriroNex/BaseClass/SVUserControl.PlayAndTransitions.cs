@@ -79,8 +79,7 @@ namespace PriroNex.BaseClass
                 {
                     break;
                 }
-                DependencyObject parent = VisualTreeHelper.GetParent(p);
-                p = parent;
+                p = VisualTreeHelper.GetParent(p);
             } while (p != null);
             if (p == null || !(p is ShowWindow))
             {

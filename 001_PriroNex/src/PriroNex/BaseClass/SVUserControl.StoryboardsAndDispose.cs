@@ -162,8 +162,7 @@ namespace PriroNex.BaseClass
 
                             if (customGridIndex == true)
                             {
-                                var a = i;
-                                s.Storyboard.Children.Add(a);
+                                s.Storyboard.Children.Add(i);
                             }
                             else if (i is SVDoubleAnimation)
                             {
@@ -499,8 +498,7 @@ namespace PriroNex.BaseClass
                             }
                             else
                             {
-                                var a = i;
-                                s.Storyboard.Children.Add(a);
+                                s.Storyboard.Children.Add(i);
                             }
                         }
                     }

@@ -965,8 +965,7 @@ namespace PriroNex.Controls
 
 		private void buttonAddPlayWindow_Click(object sender, RoutedEventArgs e)
 		{
-			var result = CreatePlayWindow("PlayWindow " + ++playWindowCounter);
-			if (result == false)
+			if (!CreatePlayWindow("PlayWindow " + ++playWindowCounter))
 			{
 				playWindowCounter--;
 				return;

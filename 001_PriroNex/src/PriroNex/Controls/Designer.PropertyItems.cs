@@ -77,8 +77,7 @@ namespace PriroNex.Controls
 			{
 				this.Dispatcher.BeginInvoke(new Action(() =>
 				{
-					bool result = ((MainWindow)System.Windows.Application.Current.MainWindow).commandButton.ExistsName(svProperty.Title);
-					if (result)
+					if (((MainWindow)System.Windows.Application.Current.MainWindow).commandButton.ExistsName(svProperty.Title))
 					{
 						if (MessageBox.Show(MultiLang.ml.ml_string(615, "This name is used in the macro. Continue anyway?"), "", MessageBoxButton.YesNo) == MessageBoxResult.No)
 						{

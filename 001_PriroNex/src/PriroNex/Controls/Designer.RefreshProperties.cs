@@ -73,13 +73,12 @@ namespace PriroNex.Controls
             List<string> listResizeFontOnStringModeList = new List<string> { ml.ml_string(564, "Change Font"), ml.ml_string(565, "Stretch"), ml.ml_string(231, "Wrap") };
 
             int index = 1;
-            SVUserControl fw = null;
 
             if (_previewWindow == null)
             {
                 items.Clear();
                 propertyGrid.SuspendLayout();
-                propertyGrid.CurrentControl = fw;
+                propertyGrid.CurrentControl = null;
                 propertyGrid.ItemsClear(repaint, false);
                 propertyGrid.Text = String.Empty;
                 propertyGrid.RefreshControl(repaint, false);

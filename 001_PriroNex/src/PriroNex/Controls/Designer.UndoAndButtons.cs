@@ -39,7 +39,7 @@ namespace PriroNex.Controls
                         else if (col == 2)
                             colHeader += row.ToString();
                         else
-                            colHeader += "Test(" + ((int)(col - 2)).ToString() + "," + ((int)(row + 1)).ToString() + ")";
+                            colHeader += "Test(" + (col - 2).ToString() + "," + (row + 1).ToString() + ")";
                         if (row != 29)
                             colHeader += " \t";
                     }

@@ -12,7 +12,7 @@ namespace PriroNex
 	{
 
 		public static DependencyProperty MaxSizeProperty = DependencyProperty.Register("MaxSize",
-			typeof(bool), typeof(SVCounter), new FrameworkPropertyMetadata((bool)false, MaxSize_PropertyChanged));
+			typeof(bool), typeof(SVCounter), new FrameworkPropertyMetadata(false, MaxSize_PropertyChanged));
 		[System.ComponentModel.DefaultValue(false)]
 		[DesignerSerializationVisibility(DesignerSerializationVisibility.Content)]
 		[MergableProperty(false)]

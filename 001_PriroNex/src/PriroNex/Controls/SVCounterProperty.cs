@@ -24,7 +24,7 @@ public class SVCounterProperty : SVProperty
     {
       if (!(e.PropertyName == "DataText"))
         return;
-      this.OnRefreshProperty((object) this, new EventArgs());
+      this.OnRefreshProperty(this, new EventArgs());
     }
 
     public Alignment TextAligment

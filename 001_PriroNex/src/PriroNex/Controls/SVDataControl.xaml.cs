@@ -1362,7 +1362,7 @@ namespace PriroNex
 
             base.SetEvents(contentPresenter, root, treeViewItem, playDestroyMethod, isPlayWindow, rootControl, fromFile);
 
-            buttonBlockUpdate = (Button)GenericFunctions.FindVisualChild<Button>(contentPresenter, "BlockUpdateButton");
+            buttonBlockUpdate = GenericFunctions.FindVisualChild<Button>(contentPresenter, "BlockUpdateButton");
 
             ThreadedWeakEventManager.AddHandler<Button, EventArgs>(this, buttonBlockUpdate, "Click", BlockUpdate);
         }

@@ -102,7 +102,7 @@ namespace PriroNex
                         Objects.Add(uiElement);
                     }
 
-                    DockPanel.SetDock(uiElement as SVUserControl, Dock.Left);
+                    DockPanel.SetDock(uiElement, Dock.Left);
                 });
             }
             else
@@ -112,7 +112,7 @@ namespace PriroNex
                     Objects.Add(uiElement);
                 }
 
-                DockPanel.SetDock(uiElement as SVUserControl, Dock.Left);
+                DockPanel.SetDock(uiElement, Dock.Left);
             }
         }
         #endregion

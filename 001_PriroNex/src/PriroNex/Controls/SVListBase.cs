@@ -353,8 +353,8 @@ namespace PriroNex
 
         string GetPageString()
         {
-            int pageCount = (int)this.pageCount;
-            int itemCount = (int)this.itemCount;
+            int pageCount = this.pageCount;
+            int itemCount = this.itemCount;
 
             if (pageCount == 0)
             {

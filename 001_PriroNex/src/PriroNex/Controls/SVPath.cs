@@ -590,7 +590,7 @@ namespace PriroNex
                 if (((TransformGroup)this.RenderTransform).Children.Count > 3)
                 {
                     this.ClipToBounds = true;
-                    (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = -((double)(this.Width * (maxPerc - actualPerc) / maxPerc));
+                    (((TranslateTransform)((TransformGroup)this.RenderTransform).Children[3]))!.X = -(this.Width * (maxPerc - actualPerc) / maxPerc);
                     // the translate moves the element with its clip: the clip moves back so that the bar is revealed in its own place
                     this.Clip = new RectangleGeometry(new Rect(this.Width * (maxPerc - actualPerc) / maxPerc, 0, this.Width, this.Height));
                 }

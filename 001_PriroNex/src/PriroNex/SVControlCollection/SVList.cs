@@ -74,7 +74,7 @@ namespace PriroNex
                 ((SVPanel)SVParent).ShowBlockUpdate();
             }
 
-            DependencyObject parent = this as DependencyObject;
+            DependencyObject parent = this;
             do
             {
                 if (parent is SVPanel)

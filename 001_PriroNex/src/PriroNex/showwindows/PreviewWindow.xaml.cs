@@ -387,8 +387,7 @@ namespace PriroNex
             {
                 DependencyObject op = null;
                 op = o;
-                var a = ((op as SVUserControl).SVParent);
-                op = a;
+                op = (op as SVUserControl).SVParent;
                 while (op != null)
                 {
                     if (op is SVListBase)
@@ -396,8 +395,7 @@ namespace PriroNex
                         o = op;
                         break;
                     }
-                    a = ((op as SVUserControl).SVParent);
-                    op = a;
+                    op = (op as SVUserControl).SVParent;
                 }
             }
             if (o is SVPanel3D)
@@ -600,8 +598,7 @@ namespace PriroNex
         protected override void OnRender(DrawingContext drawingContext)
         {
             base.OnRender(drawingContext);
-            var xx = Length * Zoom;
-            drawingContext.DrawRectangle(null, BorderPen, new Rect(new Point(0, 0), new Point(xx, Height)));
+            drawingContext.DrawRectangle(null, BorderPen, new Rect(new Point(0, 0), new Point(Length * Zoom, Height)));
             drawingContext.DrawLine(RedPen, new Point(Chip, 0), new Point(Chip, Height));
 
             for (double i = 0; i < Length; i += SmallStep)
