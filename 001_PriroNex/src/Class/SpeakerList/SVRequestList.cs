@@ -70,14 +70,8 @@ namespace PriroNex
             var timer = waitConfirm;
             if (disposed || timer == null)
                 return;
-            try
-            {
-                timer.Change(Timeout.Infinite, Timeout.Infinite);
-            }
-            catch (ObjectDisposedException)
-            {
+            if (!timer.Change(Timeout.Infinite, Timeout.Infinite))
                 return;
-            }
             lock (lckObj)
             {
                 if (DataText.Trim() != numbersToSet.Trim())

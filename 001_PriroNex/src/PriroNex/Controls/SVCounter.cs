@@ -84,14 +84,8 @@ namespace PriroNex
 			{
 				return;
 			}
-			try
-			{
-				timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
-			}
-			catch (ObjectDisposedException)
-			{
+			if (!timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite))
 				return;
-			}
 
 			box.Dispatcher.BeginInvoke(new Action(() =>
 			{

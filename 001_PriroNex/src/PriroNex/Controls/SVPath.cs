@@ -148,14 +148,8 @@ namespace PriroNex
             var timer = waitConfirm;
             if (timer == null)
                 return;
-            try
-            {
-                timer.Change(Timeout.Infinite, Timeout.Infinite);
-            }
-            catch (ObjectDisposedException)
-            {
+            if (!timer.Change(Timeout.Infinite, Timeout.Infinite))
                 return;
-            }
             var tb = textBox;
             if (tb == null)
                 return;

@@ -65,14 +65,8 @@ namespace PriroNex
             var box = textBox;
             if (disposed || timer == null || box == null)
                 return;
-            try
-            {
-                timer.Change(Timeout.Infinite, Timeout.Infinite);
-            }
-            catch (ObjectDisposedException)
-            {
+            if (!timer.Change(Timeout.Infinite, Timeout.Infinite))
                 return;
-            }
 
             box.Dispatcher.BeginInvoke(new Action(delegate
                         {
