@@ -264,40 +264,28 @@ namespace PriroNex
                             }
 
                             if (flagData != null)
-                            {
                                 flagData = Path.Combine(App.FlagFolder, flagData + ".png");
 
-                                if (Application.Current.Resources[GetResource(flagData)] != null)
-                                {
-                                    nationFlagImage = (SKImage)Application.Current.Resources[GetResource(flagData)];
-                                    DataText = " ";
+                            if (flagData != null && Application.Current.Resources[GetResource(flagData)] != null)
+                            {
+                                nationFlagImage = (SKImage)Application.Current.Resources[GetResource(flagData)];
+                                DataText = " ";
 
-                                    Dispatcher.BeginInvoke(() =>
-                                    {
-                                        Background = nationFlagImage;
-                                    });
-                                }
-                                else if (File.Exists(flagData))
+                                Dispatcher.BeginInvoke(() =>
                                 {
-                                    nationFlagImage = GetSKImage(flagData, true);
-                                    Application.Current.Resources[GetResource(flagData)] = nationFlagImage;
-                                    DataText = " ";
+                                    Background = nationFlagImage;
+                                });
+                            }
+                            else if (flagData != null && File.Exists(flagData))
+                            {
+                                nationFlagImage = GetSKImage(flagData, true);
+                                Application.Current.Resources[GetResource(flagData)] = nationFlagImage;
+                                DataText = " ";
 
-                                    Dispatcher.BeginInvoke(() =>
-                                    {
-                                        Background = nationFlagImage;
-                                    });
-                                }
-                                else
+                                Dispatcher.BeginInvoke(() =>
                                 {
-                                    DataText = " ";
-                                    nationFlagImage = null;
-
-                                    Dispatcher.BeginInvoke(() =>
-                                    {
-                                        Background = nationFlagImage;
-                                    });
-                                }
+                                    Background = nationFlagImage;
+                                });
                             }
                             else
                             {
