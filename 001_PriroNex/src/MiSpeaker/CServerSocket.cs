@@ -196,15 +196,12 @@ namespace PriroNex
                         clientSocket.NoDelay = true;
                         clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, true); // per controllare lo stato della connessione
                         clientSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Debug, true); // per fare dump delle informazioni fra campo kernel e livello applciativo
-
-
-                        mainSocket.BeginAccept(new AsyncCallback(OnClientConnect), null);
                     }
                     catch (SocketException ex)
                     {
                         if (OnError != null) OnError.Invoke(ex.Message, clientSocket, ex.ErrorCode);
-                        AcceptNext();
                     }
+                    AcceptNext();
 
                 }
             }
